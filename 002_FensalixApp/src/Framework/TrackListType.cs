@@ -1,0 +1,8 @@
+namespace Fensalix.App.Framework {
+    /// <summary>
+    /// Which source a track list is built from.
+    /// </summary>
+    public enum TrackListType {
+        ArtistSongs
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using Fensalix.App.Framework;
+
+namespace Fensalix.App.Views
+{
+    public partial class GenreDetailPage : PhoneApplicationPage
+    {        
+        /// <summary>
+        /// Page behaviour lives outside this file; this only builds the XAML tree.
+        /// </summary>
+        public GenreDetailPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
