@@ -105,9 +105,14 @@ namespace Fensalix.Agent
                         player.Position = Position;
                         player.Play();
                     }
+                    else if (player.PlayerState == PlayState.FastForwarding || player.PlayerState == PlayState.Rewinding)
+                    {
+                        // Releasing a held skip button plays on from where the seek got to.
+                        player.Play();
+                    }
                     else if (player.PlayerState != PlayState.Playing)
                     {
-                        // Only reached when the player is neither paused nor playing, so a fresh
+                        // Only reached when the player is not paused, seeking or playing, so a fresh
                         // start resets volume and loads the first playlist track.
                         player.Volume = 1.0;
                         var firstTrack = await GetFirstTrackAsync();

@@ -57,7 +57,7 @@ namespace Fensalix.Google
 			string captchaToken = null)
 		{
 			var credentials = new GDataCredentials(email, password);
-			var authUri = new Uri("https://www.google.com/accounts/ClientLogin");
+			var authUri = new Uri(Host("https://www.google.com") + "/accounts/ClientLogin");
 
 			// Captcha fields are set only when non-empty, so a plain sign-in sends neither field.
 			if (!string.IsNullOrEmpty(captchaAnswer))
@@ -105,7 +105,7 @@ namespace Fensalix.Google
 
 			// Redirects are followed and the shared container is passed so cookies set along the
 			// redirect chain are collected before the xt value is read.
-			var result = await ExecuteAsync("https://play.google.com", restRequest, authToken, CookieContainer, true);
+			var result = await ExecuteAsync(Host("https://play.google.com"), restRequest, authToken, CookieContainer, true);
 
 			var restResponse = result as RestResponse;
 
@@ -154,7 +154,7 @@ namespace Fensalix.Google
 
 			// No container is passed here, so ExecuteAsync uses a fresh empty one and only the
 			// Authorization header and the xt form value go with this request.
-			var result = await ExecuteAsync("https://play.google.com", restRequest, authToken);
+			var result = await ExecuteAsync(Host("https://play.google.com"), restRequest, authToken);
 
 			var restResponse = result as RestResponse;
 			
@@ -210,7 +210,7 @@ namespace Fensalix.Google
 			restRequest.AddParameter("u", 0);
 			restRequest.AddParameter("xt", XtCookie);
 
-			var result = await ExecuteAsync("https://play.google.com", restRequest, authToken, CookieContainer, true);
+			var result = await ExecuteAsync(Host("https://play.google.com"), restRequest, authToken, CookieContainer, true);
 
 			var restResponse = result as RestResponse;
 			
@@ -256,7 +256,7 @@ namespace Fensalix.Google
 			restRequest.AddParameter("u", 0);
 			restRequest.AddParameter("xt", XtCookie);
 
-			var result = await ExecuteAsync("https://play.google.com", restRequest, authToken);
+			var result = await ExecuteAsync(Host("https://play.google.com"), restRequest, authToken);
 
 			var restResponse = result as RestResponse;
 			
@@ -323,7 +323,7 @@ namespace Fensalix.Google
 			restRequest.AddParameter("targetkbps", "320");
 			restRequest.AddParameter("start", "0");
 
-			var result = await ExecuteAsync("https://play.google.com", restRequest, authToken, CookieContainer, true);
+			var result = await ExecuteAsync(Host("https://play.google.com"), restRequest, authToken, CookieContainer, true);
 
 			var restResponse = result as RestResponse;
 			// Returns null rather than throwing when no RestResponse comes back, unlike the feed
@@ -355,11 +355,9 @@ namespace Fensalix.Google
 				return null;
 			}
 
-			// The stream is taken before the response is disposed; callers own the returned
-			// stream.
+			// Callers own the returned stream; closing it ends the response (disposing the response
+			// here would close the stream before it is read).
 			var result = response.GetResponseStream();
-
-			response.Dispose();
 
 			return result;
 		}
@@ -411,6 +409,14 @@ namespace Fensalix.Google
 			var result = await restClient.ExecuteTask(restRequest);
 
 			return result;
+		}
+		// ------------------------------------------------------------------
+		/// <summary>
+		/// FENSALIX_GOOGLE_URL, when set, stands in for the host the code names.
+		/// </summary>
+		private static string Host(string url)
+		{
+			return Environment.GetEnvironmentVariable("FENSALIX_GOOGLE_URL") ?? url;
 		}
 		// ------------------------------------------------------------------
 		#endregion Methods

@@ -19,9 +19,9 @@ namespace Fensalix.Zune
             try
             {
                 var baseUrl =
-                    "http://catalog.zune.net/v3.2/en-US/music";
+                    Host("http://catalog.zune.net") + "/v3.2/en-US/music";
                 string imageUrl =
-                    "http://image.catalog.zune.net/v3.2/en-US/image/{0}?width={1}";
+                    Host("http://image.catalog.zune.net") + "/v3.2/en-US/image/{0}?width={1}";
 
                 var restRequest = new RestRequest { Method = Method.GET, Resource = "artist" };
                 restRequest.AddParameter("q", artistName);
@@ -113,9 +113,8 @@ namespace Fensalix.Zune
                 return null;
             }
 
+            // Closing the stream ends the response; disposing it here would close the stream unread.
             Stream stream = httpWebResponse.GetResponseStream();
-
-            httpWebResponse.Dispose();
 
             return stream;
         }
@@ -132,6 +131,14 @@ namespace Fensalix.Zune
             var response = await client.ExecuteTask(restRequest);
 
             return response;
+        }
+
+        /// <summary>
+        /// FENSALIX_ZUNE_URL, when set, stands in for the host the code names.
+        /// </summary>
+        private static string Host(string url)
+        {
+            return Environment.GetEnvironmentVariable("FENSALIX_ZUNE_URL") ?? url;
         }
     }
 }

@@ -146,6 +146,127 @@ namespace Fensalix.App.Services
 
         #endregion
 
+        #region Sync Tracks
+
+        /// <summary>
+        /// Groups the page's live tracks by artist, then album, and saves each artist with its
+        /// albums and tracks in one context. Artists and albums are found by their normalised
+        /// names, kept as the sort words.
+        /// </summary>
+        void ProcessTracks(IEnumerable<WebTrack> tracks, int count)
+        {
+            ProgressService.Show(false, "saving songs");
+
+            int i = 0;
+
+            foreach (IGrouping<string, WebTrack> artistGroup in tracks.GroupBy(ArtistNormPredicate).OrderBy(ArtistNormSelector))
+            {
+                using (FensalixDatabaseContext context = DbFactory.Get(true))
+                {
+                    string artistNorm = artistGroup.Key.Truncate(120);
+                    WebTrack artistTrack = artistGroup.First();
+                    string artistName = string.IsNullOrEmpty(artistTrack.Artist) ? "Unknown" : artistTrack.Artist.Truncate(120);
+
+                    Artist artist = context.Artists.FirstOrDefault(a => a.ArtistSortWord == artistNorm);
+
+                    if (artist == null)
+                    {
+                        artist = new Artist { ArtistName = artistName, ArtistSortWord = artistNorm };
+                        context.Artists.InsertOnSubmit(artist);
+                        // Submitted first so the artist has the Id its tracks store.
+                        context.SubmitChanges();
+                    }
+                    else
+                        artist.ArtistName = artistName;
+
+                    List<Genre> genres = context.Genres.ToList();
+                    Genre other = genres.First(g => g.GenreName == "Other");
+
+                    foreach (IGrouping<string, WebTrack> albumGroup in artistGroup.GroupBy(AlbumNormPredicate).OrderBy(AlbumNormSelector))
+                    {
+                        string albumNorm = albumGroup.Key.Truncate(160);
+                        WebTrack albumTrack = albumGroup.First();
+
+                        Album album = artist.Albums.FirstOrDefault(a => a.AlbumSortWord == albumNorm);
+
+                        if (album == null)
+                        {
+                            album = new Album { AlbumSortWord = albumNorm, Artist = artist };
+                            context.Albums.InsertOnSubmit(album);
+                        }
+
+                        album.AlbumTitle = string.IsNullOrEmpty(albumTrack.Album) ? "Unknown" : albumTrack.Album.Truncate(160);
+                        album.AlbumYear = albumTrack.Year;
+                        album.AlbumArtUrl = ServiceHelper.ParseAlbumArtUrl(albumTrack);
+
+                        foreach (WebTrack webTrack in albumGroup)
+                        {
+                            Guid trackId;
+                            if (!Guid.TryParseExact(webTrack.Id, "D", out trackId))
+                                continue;
+
+                            Track track = context.Tracks.FirstOrDefault(t => t.Id == trackId);
+
+                            if (track == null)
+                            {
+                                track = ServiceHelper.CreateTrack(webTrack, trackId);
+                                context.Tracks.InsertOnSubmit(track);
+                            }
+                            else
+                                ServiceHelper.UpdateTrack(webTrack, track);
+
+                            // Tracks without a genre, or with one not stored, go to "Other".
+                            string genreName = HasGenre(webTrack) ? GenreSelector(webTrack).Truncate(120) : "Other";
+                            track.Genre = genres.FirstOrDefault(g => g.GenreName == genreName) ?? other;
+                            track.Album = album;
+                            track.ArtistId = artist.Id;
+                        }
+                    }
+
+                    context.SubmitChanges();
+                }
+
+                i += artistGroup.Count();
+                ProgressService.UpdateProgress((float)i / count, "saving songs");
+            }
+
+            TrackTotal += count;
+
+            ProgressService.Hide();
+        }
+
+        /// <summary>
+        /// Removes the deleted tracks that are stored, then every album left without tracks and
+        /// every artist left without albums.
+        /// </summary>
+        static void ProcessDeleteTracks(IEnumerable<WebTrack> tracks)
+        {
+            using (FensalixDatabaseContext context = DbFactory.Get(true))
+            {
+                foreach (WebTrack webTrack in tracks)
+                {
+                    Guid trackId;
+                    if (!Guid.TryParseExact(webTrack.Id, "D", out trackId))
+                        continue;
+
+                    Track track = context.Tracks.FirstOrDefault(t => t.Id == trackId);
+
+                    if (track != null)
+                        context.Tracks.DeleteOnSubmit(track);
+                }
+
+                context.SubmitChanges();
+
+                context.Albums.DeleteAllOnSubmit(context.Albums.Where(a => a.Tracks.Count == 0));
+                context.SubmitChanges();
+
+                context.Artists.DeleteAllOnSubmit(context.Artists.Where(a => a.Albums.Count == 0));
+                context.SubmitChanges();
+            }
+        }
+
+        #endregion
+
         #region Sync Playlists
 
         /// <summary>

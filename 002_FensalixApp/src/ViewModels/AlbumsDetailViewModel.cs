@@ -51,7 +51,7 @@ namespace Fensalix.App.ViewModels
             if (!isAuthorized) return;
 
             // The playlist must be set before StopThenPlay so playback starts on the new album.
-            MusicManager.InitPlaylist(album: albumDisplay.Id);
+            MusicManager.InitPlaylist(albumId: albumDisplay.Id);
             StopThenPlay();
 
             NavigationService.UriFor<PlaySongPageViewModel>().Navigate();

@@ -97,7 +97,7 @@ namespace Fensalix.App.ViewModels
             {
                 // Playlist starts at the first track with shuffle off, and must be built before
                 // playback restarts.
-                MusicManager.InitPlaylist(albumId: albumDisplay.Id, start: 0, shuffleOn: false);
+                MusicManager.InitPlaylist(albumId: albumDisplay.Id, currentTrackNumber: 0, isShuffling: false);
 
                 StopThenPlay();
 
@@ -129,7 +129,7 @@ namespace Fensalix.App.ViewModels
             // The busy ticket is removed only after the query; if the query throws, the watch and
             // the context stay open.
             BusyWatcher.GetTicket();
-            var ctx = DbFactory.Get(isolated: false);
+            var ctx = DbFactory.Get(objectTrackingEnabled: false);
 
             var aq = from a in ctx.Albums
                      orderby a.AlbumTitle

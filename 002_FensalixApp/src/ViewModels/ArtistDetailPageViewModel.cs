@@ -6,7 +6,6 @@ using Fensalix.App.Models;
 using Fensalix.App.Services;
 using Fensalix.Core.Model;
 using Fensalix.Core.Services;
-using UriMapper = Fensalix.App.Framework.UriMapper;
 
 namespace Fensalix.App.ViewModels
 {

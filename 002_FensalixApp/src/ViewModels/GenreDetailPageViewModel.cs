@@ -9,7 +9,6 @@ using Fensalix.App.Services;
 using Fensalix.Core.Model;
 using Fensalix.Core.Services;
 using Telerik.Windows.Controls;
-using UriMapper = Fensalix.App.Framework.UriMapper;
 
 namespace Fensalix.App.ViewModels
 {
@@ -82,8 +81,8 @@ namespace Fensalix.App.ViewModels
                 var listbox = sender as RadDataBoundListBox;
                 listbox.SelectedItem = null;
 
-                MusicManager.InitPlaylist(genreId: SelectedGenreId, trackNumber: selectedIndex,
-                    isShuffle: SharedData.IsShuffling);
+                MusicManager.InitPlaylist(genreId: SelectedGenreId, currentTrackNumber: selectedIndex,
+                    isShuffling: SharedData.IsShuffling);
                 StopThenPlay();
                 NavigationService.UriFor<PlaySongPageViewModel>()
                 .WithParam(p => p.PlaylistType, PlaylistType.Genre)

@@ -6,7 +6,6 @@ using Fensalix.App.Framework;
 using Fensalix.App.Models;
 using Fensalix.App.Services;
 using Fensalix.App.Views;
-using Fensalix.Core.Commands;
 using Fensalix.Core.Model;
 using Fensalix.Core.Services;
 using Telerik.Windows.Controls;
@@ -156,11 +155,11 @@ namespace Fensalix.App.ViewModels {
                                                       0.ToString());
                     break;
                 case "playlists":
-                    MusicManager.InitPlaylist(PlaylistType.ByFilter, playlistId: searchDisplay.PlaylistId, index: 0,
+                    MusicManager.InitPlaylist(PlaylistType.Playlist, playlistId: searchDisplay.PlaylistId, currentTrackNumber: 0,
                                               isShuffling: SharedData.IsShuffling);
                     break;
                 case "genres":
-                    MusicManager.InitPlaylist(genreId: searchDisplay.GenreId, index: 0,
+                    MusicManager.InitPlaylist(genreId: searchDisplay.GenreId, currentTrackNumber: 0,
                                               isShuffling: SharedData.IsShuffling);
                     break;
             }

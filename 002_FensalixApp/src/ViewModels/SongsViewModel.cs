@@ -11,7 +11,6 @@ using Fensalix.Core.Model;
 using Fensalix.Core.Services;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
-using UriMapper = Fensalix.App.Framework.UriMapper;
 
 namespace Fensalix.App.ViewModels
 {
@@ -94,8 +93,8 @@ namespace Fensalix.App.ViewModels
             // Nothing is queued or navigated when authorization fails.
             if (await AuthService.EnsureAuthorized())
             {
-                MusicManager.InitPlaylist(PlaylistType.Songs, trackNumber: currentTrackNumber,
-                    isShuffle: SharedData.IsShuffling);
+                MusicManager.InitPlaylist(PlaylistType.Songs, currentTrackNumber: currentTrackNumber,
+                    isShuffling: SharedData.IsShuffling);
                 StopThenPlay();
 
                 NavigationService.UriFor<PlaySongPageViewModel>()

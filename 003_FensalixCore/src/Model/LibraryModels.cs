@@ -395,6 +395,7 @@ namespace Fensalix.Core.Model
         private bool _IsDeleted;
         private System.Data.Linq.Binary _VersionColumn;
         private EntityRef<Playlist> _Playlist;
+        private EntityRef<Track> _Track;
 
         #region Columns
 
@@ -572,6 +573,18 @@ namespace Fensalix.Core.Model
                     }
                     this.SendPropertyChanged("Playlist");
                 }
+            }
+        }
+
+        /// <summary>
+        /// Not a foreign key: an entry may name a track that is not in the library.
+        /// </summary>
+        [AssociationAttribute(Name = "PlaylistTracks_Tracks", Storage = "_Track", ThisKey = "TrackId", OtherKey = "Id")]
+        public Track Track
+        {
+            get
+            {
+                return this._Track.Entity;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using Fensalix.Core.Model;
-using Fensalix.ServiceAgent.RestService;
 using System.Windows;
 
 namespace Fensalix.Core.Services
@@ -82,6 +81,7 @@ namespace Fensalix.Core.Services
 
                 appSettings.PlaylistType = playlistType;
                 appSettings.IsShuffling = isShuffling;
+                appSettings.ReShuffleTracks = true;
                 appSettings.ResetCurrentTrackNumber = false;
                 // SelectedSongId and SelectedGenreId keep their earlier values.
                 appSettings.SelectedArtistId = null;
@@ -114,6 +114,9 @@ namespace Fensalix.Core.Services
 
             // A new source always requests a reshuffle, whatever isShuffling is.
             appSettings.ReShuffleTracks = true;
+            // Shuffling goes on from the song at currentTrackNumber, as in the other overload.
+            if (appSettings.IsShuffling)
+                appSettings.IsShuffleStartingTrackRelevant = true;
             appSettings.ResetCurrentTrackNumber = false;
             appSettings.SelectedArtistId = artistId;
             appSettings.SelectedAlbumId = albumId;

@@ -56,50 +56,42 @@ namespace Fensalix.Core.Services
         /// tracks, so the index must stay below TotalNumberOfTracks.
         /// </summary>
         public Func<FensalixDatabaseContext, int?, int, Track> GetArtistTrackByIndexQuery =
-            (ctx, artistId, index) => ctx.Tracks.Where(t => t.ArtistId == artistId).Skip(index).Take(1).Single();
+            (ctx, artistId, index) => ctx.Tracks.Where(t => t.ArtistId == artistId).AsEnumerable().OrderBy(t => t.TrackName).Skip(index).Take(1).Single();
         public static Func<FensalixDatabaseContext, int?, IEnumerable<Guid>> GetIndexForArtistTrackQuery =
-            (ctx, artistId) => from track in ctx.Tracks.Where(t => t.ArtistId == artistId) select track.Id;
+            (ctx, artistId) => from track in ctx.Tracks.Where(t => t.ArtistId == artistId).AsEnumerable() orderby track.TrackName select track.Id;
 
         private static readonly Func<FensalixDatabaseContext, int?, IEnumerable<Guid>> CreateShuffledAlbumTracksQuery =
             System.Data.Linq.CompiledQuery.Compile<FensalixDatabaseContext, int?, IEnumerable<Guid>>(
                 (ctx, albumId) => from track in ctx.Tracks.Where(t => t.AlbumId == albumId) select track.Id);
         public Func<FensalixDatabaseContext, int?, int, Track> GetAlbumTrackByIndexQuery =
-            (ctx, albumId, index) => ctx.Tracks.Where(t => t.AlbumId == albumId).Skip(index).Take(1).Single();
+            (ctx, albumId, index) => ctx.Tracks.Where(t => t.AlbumId == albumId).AsEnumerable().OrderBy(t => t.TrackNumber).Skip(index).Take(1).Single();
         public Func<FensalixDatabaseContext, int?, IEnumerable<Guid>> GetIndexForAlbumTrackQuery =
-            (ctx, albumId) => from track in ctx.Tracks.Where(t => t.AlbumId == albumId) select track.Id;
+            (ctx, albumId) => from track in ctx.Tracks.Where(t => t.AlbumId == albumId).AsEnumerable() orderby track.TrackNumber select track.Id;
 
         private static readonly Func<FensalixDatabaseContext, IQueryable<Guid>> CreateShuffledSongsTracksQuery =
             System.Data.Linq.CompiledQuery.Compile<FensalixDatabaseContext, IQueryable<Guid>>(
                 ctx => from track in ctx.Tracks select track.Id);
         public Func<FensalixDatabaseContext, int, Track> GetSongsTrackByIndexQuery =
-            (ctx, index) => ctx.Tracks.Skip(index).Take(1).Single();
-        /// <summary>
-        /// Filters on the track id, so this sequence holds at most one id and a lookup in it can
-        /// only give index 0.
-        /// </summary>
+            (ctx, index) => ctx.Tracks.OrderBy(t => t.TrackName).Skip(index).Take(1).Single();
         public Func<FensalixDatabaseContext, Guid?, IEnumerable<Guid>> GetIndexForSongsTrackQuery =
-            (ctx, songId) => from track in ctx.Tracks.Where(t => t.Id == songId) select track.Id;
+            (ctx, songId) => from track in ctx.Tracks orderby track.TrackName select track.Id;
 
         private static readonly Func<FensalixDatabaseContext, Guid?, IQueryable<Guid>> CreateShuffledPlaylistTracksQuery =
             System.Data.Linq.CompiledQuery.Compile<FensalixDatabaseContext, Guid?, IQueryable<Guid>>(
                 (ctx, playlistId) => from policy in ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId)
                                      select policy.Track.Id);
         public Func<FensalixDatabaseContext, Guid?, int, PlaylistTrack> GetPlaylistTrackByIndexQuery =
-            (ctx, playlistId, index) => ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId).Skip(index).Take(1).Single();
-        /// <summary>
-        /// If the playlist has no row at this index, SingleOrDefault gives null and reading TrackId
-        /// throws.
-        /// </summary>
-        public Func<FensalixDatabaseContext, Guid?, int, Guid> GetIndexForPlaylistTrackQuery =
-            (ctx, playlistId, index) => ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId).Skip(index).Take(1).SingleOrDefault().TrackId;
+            (ctx, playlistId, index) => ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId).AsEnumerable().OrderBy(c => c.AbsolutePosition).Skip(index).Take(1).Single();
+        public Func<FensalixDatabaseContext, Guid?, IEnumerable<Guid>> GetIndexForPlaylistTrackQuery =
+            (ctx, playlistId) => from c in ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId).AsEnumerable() orderby c.AbsolutePosition select c.TrackId;
 
         private static readonly Func<FensalixDatabaseContext, int?, IEnumerable<Guid>> CreateShuffledGenreTracksQuery =
             System.Data.Linq.CompiledQuery.Compile<FensalixDatabaseContext, int?, IEnumerable<Guid>>(
                 (ctx, genreId) => from track in ctx.Tracks.Where(t => t.GenreId == genreId) select track.Id);
         public Func<FensalixDatabaseContext, int?, int, Track> GetGenreTrackByIndexQuery =
-            (ctx, genreId, index) => ctx.Tracks.Where(t => t.GenreId == genreId).Skip(index).Take(1).Single();
+            (ctx, genreId, index) => ctx.Tracks.Where(t => t.GenreId == genreId).AsEnumerable().OrderBy(t => t.TrackName).Skip(index).Take(1).Single();
         public Func<FensalixDatabaseContext, int?, IEnumerable<Guid>> GetIndexForGenreTrackQuery =
-            (ctx, genreId) => from track in ctx.Tracks.Where(t => t.GenreId == genreId) select track.Id;
+            (ctx, genreId) => from track in ctx.Tracks.Where(t => t.GenreId == genreId).AsEnumerable() orderby track.TrackName select track.Id;
 
         /// <summary>
         /// Holds ids in shuffled order, and CurrentTrackNumber indexes into it while shuffling. It
@@ -107,6 +99,15 @@ namespace Fensalix.Core.Services
         /// </summary>
         public IList<Guid> ShuffledTracks { get; set; }
         public IList<Guid> ShuffledPlaylistTracks { get; set; }
+
+        /// <summary>
+        /// The query context tracks objects, so a track's album and artist load on demand.
+        /// </summary>
+        public MusicManagerAgent()
+        {
+            _queryContext = DbFactory.Get();
+            _countContext = DbFactory.Get(false);
+        }
 
 #endregion
 
@@ -414,7 +415,7 @@ namespace Fensalix.Core.Services
                     // Song mode ignores position and shuffle and always returns the selected song.
                     return GetSongTrack(appSettings);
                 case PlaylistType.Playlist:
-                    if (ShuffledPlaylistTracks == null || appSettings.ReShuffleTracks)
+                    if (ShuffledTracks == null || appSettings.ReShuffleTracks)
                     {
                         ShuffledTracks = CreateShuffledPlaylistTracksQuery(_queryContext, appSettings.SelectedPlaylistId).Shuffle(new Random()).ToList();
                     }
@@ -427,7 +428,7 @@ namespace Fensalix.Core.Services
                                                                                                     index);
                                                    return _queryContext.FindTrack(playlistTrack.TrackId);
                                                },
-                                           GetIndexForAlbumTrackQuery(_queryContext, appSettings.SelectedAlbumId));
+                                           GetIndexForPlaylistTrackQuery(_queryContext, appSettings.SelectedPlaylistId));
                     return test;
                 case PlaylistType.Genre:
                 default:
@@ -466,7 +467,7 @@ namespace Fensalix.Core.Services
 
         /// <summary>
         /// When shuffling, CurrentTrackNumber indexes ShuffledTracks; otherwise it is an index in
-        /// store order passed to getTrackByIndex.
+        /// the order of the list it was picked from, passed to getTrackByIndex.
         /// </summary>
         private TrackDto GetTrackDto(AppSettings appSettings, Func<int, Track> getTrackByIndex, IEnumerable<Guid> trackIds)
         {

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using FensalixServices;
+using PhoneHost;
+using Xunit;
+
+// One app at a time: the phone has one UI thread and one working directory.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Fensalix.App.Tests
+{
+    /// <summary>
+    /// The phone running the app in-process on a temporary data folder, with the services stand-in
+    /// behind it; Run takes the shell's lines (see DESIGN.md) and returns what they printed.
+    /// </summary>
+    public sealed class PhoneSession : IDisposable
+    {
+        static Server _server;
+        readonly Shell _shell = new Shell();
+
+        /// <summary>Starts the app on dataDir (a new temporary folder if null), from launchUri if given.</summary>
+        public PhoneSession(string launchUri = null, string dataDir = null)
+        {
+            StartServices();
+            DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "fensalix-" + Guid.NewGuid().ToString("N"));
+            Started = _shell.Start(DataDir, launchUri);
+        }
+
+        public string DataDir { get; private set; }
+
+        /// <summary>What the start printed.</summary>
+        public IList<string> Started { get; private set; }
+
+        public IList<string> Run(string line)
+        {
+            return _shell.Run(line);
+        }
+
+        /// <summary>Runs the lines in turn; returns all they printed.</summary>
+        public List<string> Script(params string[] lines)
+        {
+            var output = new List<string>();
+            foreach (var line in lines) output.AddRange(Run(line));
+            return output;
+        }
+
+        /// <summary>Quits the app; the data folder stays for a next session.</summary>
+        public void Dispose()
+        {
+            if (!_shell.Closed) _shell.Run("quit");
+        }
+
+        static void StartServices()
+        {
+            if (_server != null) return;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var url = "http://127.0.0.1:" + port;
+            Environment.SetEnvironmentVariable("FENSALIX_GOOGLE_URL", url);
+            Environment.SetEnvironmentVariable("FENSALIX_ZUNE_URL", url);
+            _server = Server.Start(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+        }
+    }
+}
