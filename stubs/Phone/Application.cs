@@ -43,6 +43,8 @@ namespace System.Windows
         public Application()
         {
             _current = this;
+            PhoneApplicationService.Current = null;
+            PhoneApplicationFrame.First = null;
             Resources = new ResourceDictionary();
             var theme = new ResourceDictionary();
             theme["PhoneDarkThemeVisibility"] = Visibility.Visible;

@@ -16,7 +16,7 @@ namespace Microsoft.Phone.Controls
 
     public partial class PhoneApplicationFrame : Frame
     {
-        /// <summary>The first frame made: the one the phone navigates at start.</summary>
+        /// <summary>The app's first frame: the one the phone shows and navigates at start.</summary>
         internal static PhoneApplicationFrame First;
 
         public PhoneApplicationFrame()

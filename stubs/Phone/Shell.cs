@@ -168,6 +168,7 @@ namespace Microsoft.Phone.Shell
         public static PhoneApplicationService Current
         {
             get { return _current; }
+            internal set { _current = value; }
         }
 
         public IDictionary<string, object> State

@@ -91,7 +91,7 @@ namespace Microsoft.Phone.Shell
             lock (typeof(ShellTile))
             {
                 if (!File.Exists(FileName)) return new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), new StandardTileData()) };
-                return XDocument.Load(FileName).Root.Elements("Tile").Select(e => new ShellTile(new Uri((string)e.Attribute("NavigationUri"), UriKind.RelativeOrAbsolute), new StandardTileData
+                return XDocument.Load(FileName).Root.Elements("Tile").Select(e => new ShellTile(XamlLoader.ToUri((string)e.Attribute("NavigationUri")), new StandardTileData
                 {
                     Title = (string)e.Attribute("Title"),
                     Count = (int?)e.Attribute("Count"),
@@ -125,7 +125,7 @@ namespace Microsoft.Phone.Shell
 
         internal static Uri ToUri(string value)
         {
-            return value == null ? null : new Uri(value, UriKind.RelativeOrAbsolute);
+            return value == null ? null : XamlLoader.ToUri(value);
         }
     }
 }

@@ -194,7 +194,7 @@ namespace System.Windows
             var t = Nullable.GetUnderlyingType(type) ?? type;
             if (t == typeof(object) || t == typeof(string)) return s;
             if (t.IsEnum) return Enum.Parse(t, s, true);
-            if (t == typeof(Uri)) return new Uri(s, UriKind.RelativeOrAbsolute);
+            if (t == typeof(Uri)) return ToUri(s);
             if (t == typeof(double) && s == "Auto") return double.NaN;
             if (t == typeof(Type))
             {
@@ -202,7 +202,7 @@ namespace System.Windows
                 return ResolveType(colon < 0 ? e.GetDefaultNamespace() : e.GetNamespaceOfPrefix(s.Substring(0, colon)), s.Substring(colon + 1), e);
             }
             if (t == typeof(Brush)) return SolidColorBrush.Parse(s);
-            if (t == typeof(ImageSource)) return new BitmapImage(new Uri(s, UriKind.RelativeOrAbsolute));
+            if (t == typeof(ImageSource)) return new BitmapImage(ToUri(s));
             if (t == typeof(TimeSpan)) return TimeSpan.Parse(s, CultureInfo.InvariantCulture);
             if (t == typeof(PropertyPath)) return new PropertyPath(s);
             if (t.IsPrimitive || t == typeof(decimal)) return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
@@ -214,6 +214,12 @@ namespace System.Windows
             var property = named == null ? null : named.GetProperty(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
             if (property != null) return property.GetValue(null, null);
             throw new XamlParseException("Cannot convert '" + s + "' to " + t.Name + ".");
+        }
+
+        /// <summary>"/path" is relative (Mono would take it for a file path).</summary>
+        internal static Uri ToUri(string s)
+        {
+            return new Uri(s, s.StartsWith("/") ? UriKind.Relative : UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for Telerik's phone list controls: RadDataBoundListBox with its items, RadContextMenuItem, DataTemplateSelector.
+// Stand-in for Telerik's phone list controls: RadDataBoundListBox with its items, RadContextMenu, DataTemplateSelector.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,6 +23,19 @@ namespace Telerik.Windows.Controls {
     }
 
     public class RadDataBoundListBoxItem : ContentControl {
+    }
+
+    /// <summary>The menu an element opens when held; its items act on the held element's DataContext.</summary>
+    public class RadContextMenu : ItemsControl {
+        public static readonly DependencyProperty ContextMenuProperty = DependencyProperty.RegisterAttached("ContextMenu", typeof(RadContextMenu), typeof(RadContextMenu), null);
+
+        public static RadContextMenu GetContextMenu(DependencyObject element) {
+            return (RadContextMenu)element.GetValue(ContextMenuProperty);
+        }
+
+        public static void SetContextMenu(DependencyObject element, RadContextMenu value) {
+            element.SetValue(ContextMenuProperty, value);
+        }
     }
 
     public class RadContextMenuItem : ContentControl {
