@@ -32,28 +32,13 @@ namespace Caliburn.Micro
         }
     }
 
-    /// <summary>An observable collection whose changes happen on the UI thread.</summary>
+    /// <summary>An observable collection changed on the UI thread.</summary>
     public class BindableCollection<T> : ObservableCollection<T>
     {
-        protected override void InsertItem(int index, T item)
-        {
-            Execute.OnUIThread(() => base.InsertItem(index, item));
-        }
-
-        protected override void SetItem(int index, T item)
-        {
-            Execute.OnUIThread(() => base.SetItem(index, item));
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            Execute.OnUIThread(() => base.RemoveItem(index));
-        }
-
-        protected override void ClearItems()
-        {
-            Execute.OnUIThread(() => base.ClearItems());
-        }
+        protected override void InsertItem(int index, T item) { Execute.OnUIThread(() => base.InsertItem(index, item)); }
+        protected override void SetItem(int index, T item) { Execute.OnUIThread(() => base.SetItem(index, item)); }
+        protected override void RemoveItem(int index) { Execute.OnUIThread(() => base.RemoveItem(index)); }
+        protected override void ClearItems() { Execute.OnUIThread(() => base.ClearItems()); }
     }
 
     public static class Execute
@@ -84,19 +69,12 @@ namespace Caliburn.Micro
             done.WaitOne();
             if (error != null) throw new TargetInvocationException(error);
         }
-
-        public static void BeginOnUIThread(this System.Action action)
-        {
-            Deployment.Current.Dispatcher.BeginInvoke(action);
-        }
     }
 
-    /// <summary>The container as the framework sees it; the bootstrapper fills these in.</summary>
+    /// <summary>The container as the framework sees it; the bootstrapper sets it.</summary>
     public static class IoC
     {
         public static Func<Type, string, object> GetInstance;
-        public static Func<Type, IEnumerable<object>> GetAllInstances;
-        public static System.Action<object> BuildUp;
 
         public static T Get<T>(string key = null)
         {

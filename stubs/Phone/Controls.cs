@@ -14,10 +14,6 @@ namespace System.Windows.Controls
 {
     public enum Orientation { Vertical, Horizontal }
 
-    public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
-
-    public enum TextTrimming { None, WordEllipsis }
-
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
     public partial class SelectionChangedEventArgs : RoutedEventArgs
@@ -47,19 +43,6 @@ namespace System.Windows.Controls
         public bool IsEnabled { get { return (bool)GetValue(IsEnabledProperty); } set { SetValue(IsEnabledProperty, value); } }
 
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
-
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public Thickness Padding { get; set; }
-        public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
-        public FontWeight FontWeight { get; set; }
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
-        public ControlTemplate Template { get; set; }
-        public bool IsTabStop { get; set; }
-        public int TabIndex { get; set; }
 
         public event DependencyPropertyChangedEventHandler IsEnabledChanged;
 
@@ -162,8 +145,6 @@ namespace System.Windows.Controls
             get { return _children; }
         }
 
-        public Brush Background { get; set; }
-
         internal override IEnumerable<DependencyObject> LogicalChildren
         {
             get { return _children; }
@@ -172,58 +153,11 @@ namespace System.Windows.Controls
 
     public partial class Grid : Panel
     {
-        public static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
-        public static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
-        public static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-        public static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-        private readonly RowDefinitionCollection _rows = new RowDefinitionCollection();
-        private readonly ColumnDefinitionCollection _columns = new ColumnDefinitionCollection();
-
-        public RowDefinitionCollection RowDefinitions { get { return _rows; } }
-        public ColumnDefinitionCollection ColumnDefinitions { get { return _columns; } }
-
-        public static int GetRow(FrameworkElement element) { return (int)element.GetValue(RowProperty); }
-        public static void SetRow(FrameworkElement element, int value) { element.SetValue(RowProperty, value); }
-        public static int GetColumn(FrameworkElement element) { return (int)element.GetValue(ColumnProperty); }
-        public static void SetColumn(FrameworkElement element, int value) { element.SetValue(ColumnProperty, value); }
-        public static int GetRowSpan(FrameworkElement element) { return (int)element.GetValue(RowSpanProperty); }
-        public static void SetRowSpan(FrameworkElement element, int value) { element.SetValue(RowSpanProperty, value); }
-        public static int GetColumnSpan(FrameworkElement element) { return (int)element.GetValue(ColumnSpanProperty); }
-        public static void SetColumnSpan(FrameworkElement element, int value) { element.SetValue(ColumnSpanProperty, value); }
-    }
-
-    public partial class RowDefinition : DependencyObject
-    {
-        public GridLength Height { get; set; }
-    }
-
-    public partial class ColumnDefinition : DependencyObject
-    {
-        public GridLength Width { get; set; }
-    }
-
-    public partial class RowDefinitionCollection : Collection<RowDefinition>
-    {
-    }
-
-    public partial class ColumnDefinitionCollection : Collection<ColumnDefinition>
-    {
     }
 
     public partial class StackPanel : Panel
     {
         public Orientation Orientation { get; set; }
-    }
-
-    public partial class Canvas : Panel
-    {
-        public static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
-        public static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
-
-        public static double GetLeft(UIElement element) { return (double)element.GetValue(LeftProperty); }
-        public static void SetLeft(UIElement element, double value) { element.SetValue(LeftProperty, value); }
-        public static double GetTop(UIElement element) { return (double)element.GetValue(TopProperty); }
-        public static void SetTop(UIElement element, double value) { element.SetValue(TopProperty, value); }
     }
 
     [ContentProperty("Child")]
@@ -232,12 +166,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null, (d, e) => { Adopt(d, e.OldValue, false); Adopt(d, e.NewValue, true); }));
 
         public UIElement Child { get { return (UIElement)GetValue(ChildProperty); } set { SetValue(ChildProperty, value); } }
-
-        public Brush Background { get; set; }
-        public Brush BorderBrush { get; set; }
-        public Thickness BorderThickness { get; set; }
-        public CornerRadius CornerRadius { get; set; }
-        public Thickness Padding { get; set; }
 
         internal override IEnumerable<DependencyObject> LogicalChildren
         {
@@ -254,14 +182,6 @@ namespace System.Windows.Controls
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
 
         public Brush Foreground { get { return (Brush)GetValue(ForegroundProperty); } set { SetValue(ForegroundProperty, value); } }
-
-        public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
-        public FontWeight FontWeight { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
-        public TextTrimming TextTrimming { get; set; }
-        public Thickness Padding { get; set; }
     }
 
     public partial class TextBox : Control
@@ -270,17 +190,7 @@ namespace System.Windows.Controls
 
         public string Text { get { return (string)GetValue(TextProperty); } set { SetValue(TextProperty, value); } }
 
-        public int MaxLength { get; set; }
-        public bool AcceptsReturn { get; set; }
-        public bool IsReadOnly { get; set; }
-        public TextWrapping TextWrapping { get; set; }
-        public TextAlignment TextAlignment { get; set; }
-
         public event TextChangedEventHandler TextChanged;
-
-        public void SelectAll()
-        {
-        }
 
         private void OnTextChanged()
         {
@@ -294,8 +204,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register("Password", typeof(string), typeof(PasswordBox), new PropertyMetadata(string.Empty, (d, e) => ((PasswordBox)d).OnPasswordChanged()));
 
         public string Password { get { return (string)GetValue(PasswordProperty); } set { SetValue(PasswordProperty, value); } }
-
-        public int MaxLength { get; set; }
 
         public event RoutedEventHandler PasswordChanged;
 
@@ -320,18 +228,11 @@ namespace System.Windows.Controls
     {
     }
 
-    public partial class RadioButton : ToggleButton
-    {
-        public string GroupName { get; set; }
-    }
-
     public partial class Image : FrameworkElement
     {
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(ImageSource), typeof(Image), null);
 
         public ImageSource Source { get { return (ImageSource)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
-
-        public Stretch Stretch { get; set; }
     }
 
     public partial class ProgressBar : RangeBase
@@ -341,29 +242,8 @@ namespace System.Windows.Controls
         public bool IsIndeterminate { get { return (bool)GetValue(IsIndeterminateProperty); } set { SetValue(IsIndeterminateProperty, value); } }
     }
 
-    public partial class Slider : RangeBase
-    {
-        public Orientation Orientation { get; set; }
-    }
-
-    public partial class ScrollViewer : ContentControl
-    {
-        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
-        public ScrollBarVisibility HorizontalScrollBarVisibility { get; set; }
-    }
-
-    public partial class ContentPresenter : FrameworkElement
-    {
-        public object Content { get; set; }
-        public DataTemplate ContentTemplate { get; set; }
-    }
-
     /// <summary>The items of an ItemsControl: its own, or a copy of ItemsSource kept in step.</summary>
     public partial class ItemCollection : ObservableCollection<object>
-    {
-    }
-
-    public partial class ItemsPanelTemplate : FrameworkTemplate
     {
     }
 
@@ -396,8 +276,6 @@ namespace System.Windows.Controls
 
         public string DisplayMemberPath { get { return (string)GetValue(DisplayMemberPathProperty); } set { SetValue(DisplayMemberPathProperty, value); } }
 
-        public ItemsPanelTemplate ItemsPanel { get; set; }
-
         protected virtual void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
         }
@@ -428,11 +306,6 @@ namespace System.Windows.Controls
 
     public partial class ListBox : Selector
     {
-    }
-
-    public partial class ListBoxItem : ContentControl
-    {
-        public bool IsSelected { get; set; }
     }
 }
 
@@ -524,35 +397,12 @@ namespace System.Windows.Input
     public partial class GestureEventArgs : RoutedEventArgs
     {
         public bool Handled { get; set; }
-
-        public Point GetPosition(UIElement relativeTo)
-        {
-            return new Point();
-        }
     }
 
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 
-    public partial class MouseEventArgs : RoutedEventArgs
+    public partial class MouseButtonEventArgs : RoutedEventArgs
     {
-        public Point GetPosition(UIElement relativeTo)
-        {
-            return new Point();
-        }
-    }
-
-    public partial class MouseButtonEventArgs : MouseEventArgs
-    {
-        public bool Handled { get; set; }
-    }
-
-    public enum Key { None, Back, Tab, Enter, Space, Unknown }
-
-    public delegate void KeyEventHandler(object sender, KeyEventArgs e);
-
-    public partial class KeyEventArgs : RoutedEventArgs
-    {
-        public Key Key { get; set; }
         public bool Handled { get; set; }
     }
 

@@ -168,10 +168,6 @@ namespace System.Windows
 
     public enum TextWrapping { NoWrap, Wrap }
 
-    public enum TextAlignment { Center, Left, Right, Justify }
-
-    public enum FlowDirection { LeftToRight, RightToLeft }
-
     public partial struct Thickness
     {
         public Thickness(double uniformLength) : this(uniformLength, uniformLength, uniformLength, uniformLength)
@@ -202,87 +198,6 @@ namespace System.Windows
         {
             return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Left, Top, Right, Bottom);
         }
-    }
-
-    public partial struct CornerRadius
-    {
-        public CornerRadius(double uniformRadius) : this()
-        {
-            TopLeft = TopRight = BottomRight = BottomLeft = uniformRadius;
-        }
-
-        public double TopLeft { get; set; }
-        public double TopRight { get; set; }
-        public double BottomRight { get; set; }
-        public double BottomLeft { get; set; }
-
-        public static CornerRadius Parse(string s)
-        {
-            return new CornerRadius(double.Parse(s.Split(',')[0], CultureInfo.InvariantCulture));
-        }
-    }
-
-    public enum GridUnitType { Auto, Pixel, Star }
-
-    public partial struct GridLength
-    {
-        public GridLength(double value, GridUnitType type) : this()
-        {
-            Value = value;
-            GridUnitType = type;
-        }
-
-        public double Value { get; private set; }
-
-        public GridUnitType GridUnitType { get; private set; }
-
-        /// <summary>XAML form: "Auto", "*", "2*" or a number of pixels.</summary>
-        public static GridLength Parse(string s)
-        {
-            if (s.Equals("Auto", StringComparison.OrdinalIgnoreCase)) return new GridLength(1, GridUnitType.Auto);
-            if (s.EndsWith("*")) return new GridLength(s.Length == 1 ? 1 : double.Parse(s.TrimEnd('*'), CultureInfo.InvariantCulture), GridUnitType.Star);
-            return new GridLength(double.Parse(s, CultureInfo.InvariantCulture), GridUnitType.Pixel);
-        }
-    }
-
-    public partial struct Point
-    {
-        public Point(double x, double y) : this()
-        {
-            X = x;
-            Y = y;
-        }
-
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
-
-    public partial struct Size
-    {
-        public Size(double width, double height) : this()
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public double Width { get; set; }
-        public double Height { get; set; }
-    }
-
-    public partial struct Rect
-    {
-        public Rect(double x, double y, double width, double height) : this()
-        {
-            X = x;
-            Y = y;
-            Width = width;
-            Height = height;
-        }
-
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
     }
 }
 

@@ -1,5 +1,5 @@
 // Stand-in for the Windows Phone SDK's System.Windows element base classes (UIElement,
-// FrameworkElement), ResourceDictionary, templates, Style and System.Windows.Media.VisualTreeHelper.
+// FrameworkElement), ResourceDictionary, DataTemplate and System.Windows.Media.VisualTreeHelper.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -19,17 +19,9 @@ namespace System.Windows
 
         public double Opacity { get { return (double)GetValue(OpacityProperty); } set { SetValue(OpacityProperty, value); } }
 
-        public bool IsHitTestVisible { get; set; }
-
         public event EventHandler<GestureEventArgs> Tap;
-        public event EventHandler<GestureEventArgs> DoubleTap;
         public event EventHandler<GestureEventArgs> Hold;
-        public event MouseButtonEventHandler MouseLeftButtonDown;
         public event MouseButtonEventHandler MouseLeftButtonUp;
-        public event KeyEventHandler KeyDown;
-        public event KeyEventHandler KeyUp;
-        public event RoutedEventHandler GotFocus;
-        public event RoutedEventHandler LostFocus;
     }
 
     public partial class FrameworkElement : UIElement
@@ -37,7 +29,6 @@ namespace System.Windows
         public static readonly DependencyProperty DataContextProperty = DependencyProperty.Register("DataContext", typeof(object), typeof(FrameworkElement), null);
         public static readonly DependencyProperty NameProperty = DependencyProperty.Register("Name", typeof(string), typeof(FrameworkElement), null);
         public static readonly DependencyProperty TagProperty = DependencyProperty.Register("Tag", typeof(object), typeof(FrameworkElement), null);
-        public static readonly DependencyProperty StyleProperty = DependencyProperty.Register("Style", typeof(Style), typeof(FrameworkElement), null);
         private DependencyObject _parent;
         private ResourceDictionary _resources;
         internal bool IsLoadedInTree;
@@ -54,8 +45,6 @@ namespace System.Windows
 
         public object Tag { get { return GetValue(TagProperty); } set { SetValue(TagProperty, value); } }
 
-        public Style Style { get { return (Style)GetValue(StyleProperty); } set { SetValue(StyleProperty, value); } }
-
         public DependencyObject Parent
         {
             get { return _parent; }
@@ -69,14 +58,9 @@ namespace System.Windows
 
         public double Width { get; set; }
         public double Height { get; set; }
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
-        public double ActualWidth { get { return double.IsNaN(Width) ? 0 : Width; } }
-        public double ActualHeight { get { return double.IsNaN(Height) ? 0 : Height; } }
         public Thickness Margin { get; set; }
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
-        public FlowDirection FlowDirection { get; set; }
 
         public event RoutedEventHandler Loaded;
         public event RoutedEventHandler Unloaded;
@@ -205,66 +189,14 @@ namespace System.Windows
     public abstract partial class FrameworkTemplate : DependencyObject
     {
         internal XElement Xaml;
-        internal Func<DependencyObject> Factory;
-
-        internal DependencyObject Build()
-        {
-            if (Factory != null) return Factory();
-            return Xaml == null ? null : XamlLoader.LoadTemplate(Xaml);
-        }
     }
 
     public partial class DataTemplate : FrameworkTemplate
     {
         public DependencyObject LoadContent()
         {
-            return Build();
+            return Xaml == null ? null : XamlLoader.LoadTemplate(Xaml);
         }
-    }
-
-    public partial class ControlTemplate : FrameworkTemplate
-    {
-        public Type TargetType { get; set; }
-    }
-
-    [ContentProperty("Setters")]
-    public partial class Style : DependencyObject
-    {
-        private readonly SetterBaseCollection _setters = new SetterBaseCollection();
-
-        public Style()
-        {
-        }
-
-        public Style(Type targetType)
-        {
-            TargetType = targetType;
-        }
-
-        public Type TargetType { get; set; }
-
-        public Style BasedOn { get; set; }
-
-        public SetterBaseCollection Setters
-        {
-            get { return _setters; }
-        }
-    }
-
-    public partial class SetterBase : DependencyObject
-    {
-    }
-
-    public partial class SetterBaseCollection : Collection<SetterBase>
-    {
-    }
-
-    /// <summary>Kept as written: styles are not applied.</summary>
-    public partial class Setter : SetterBase
-    {
-        public object Property { get; set; }
-
-        public object Value { get; set; }
     }
 }
 

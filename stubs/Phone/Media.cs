@@ -1,4 +1,4 @@
-// Stand-in for the Windows Phone SDK's System.Windows.Media (brushes, colors, fonts),
+// Stand-in for the Windows Phone SDK's System.Windows.Media (brushes, colors),
 // .Media.Imaging (BitmapImage), .Media.Animation (Storyboard) and the System.Windows.Ink namespace.
 using System.Collections.ObjectModel;
 using System.Globalization;
@@ -7,8 +7,6 @@ using System.Windows.Markup;
 
 namespace System.Windows.Media
 {
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
-
     public partial struct Color
     {
         public byte A { get; set; }
@@ -41,7 +39,6 @@ namespace System.Windows.Media
     {
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
 
@@ -70,45 +67,8 @@ namespace System.Windows.Media
         }
     }
 
-    public partial class ImageBrush : Brush
-    {
-        public ImageSource ImageSource { get; set; }
-        public Stretch Stretch { get; set; }
-    }
-
-    public partial class FontFamily
-    {
-        public FontFamily(string familyName)
-        {
-            Source = familyName;
-        }
-
-        public string Source { get; set; }
-    }
-
     public abstract partial class ImageSource : DependencyObject
     {
-    }
-}
-
-namespace System.Windows
-{
-    public partial struct FontWeight
-    {
-        internal int Weight;
-
-        public override string ToString()
-        {
-            return Weight.ToString();
-        }
-    }
-
-    public static partial class FontWeights
-    {
-        public static FontWeight Light { get { return new FontWeight { Weight = 300 }; } }
-        public static FontWeight Normal { get { return new FontWeight { Weight = 400 }; } }
-        public static FontWeight SemiBold { get { return new FontWeight { Weight = 600 }; } }
-        public static FontWeight Bold { get { return new FontWeight { Weight = 700 }; } }
     }
 }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Windows.Navigation;
 using System.Xml.Linq;
 
@@ -225,7 +226,7 @@ namespace System.Windows.Controls
                 var handler = NavigationFailed;
                 if (handler != null) handler(this, failed);
                 if (failed.Handled) return;
-                throw e;
+                ExceptionDispatchInfo.Capture(e).Throw();
             }
             var old = Content as Page;
             var args = new NavigationEventArgs(page, uri) { NavigationMode = mode };

@@ -217,6 +217,7 @@ namespace Microsoft.Phone.Shell
             var handler = Closing;
             if (handler != null) handler(this, new ClosingEventArgs());
             if (Application.Current != null) Application.Current.RaiseExit();
+            Deployment.Current.Dispatcher.StopTimers();
         }
 
         private static PhoneApplicationFrame Frame

@@ -137,6 +137,12 @@ namespace System.Windows.Threading
             }
         }
 
+        /// <summary>The app's process ends: its timers stop.</summary>
+        internal void StopTimers()
+        {
+            lock (_queue) _timers.Clear();
+        }
+
         private DateTime NextDue()
         {
             var due = DateTime.MaxValue;

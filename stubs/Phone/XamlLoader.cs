@@ -152,7 +152,7 @@ namespace System.Windows
         {
             var dictionary = collection as IDictionary;
             if (dictionary == null) ((IList)collection).Add(value);
-            else dictionary[key ?? (value is Style ? ((Style)value).TargetType : null)] = value;
+            else dictionary[key] = value;
         }
 
         private static void AddContent(object obj, object value, object key, XElement e)

@@ -105,15 +105,17 @@ namespace PhoneHost
         private IList<string> Do(Action command, bool onUi)
         {
             var busy = PoolBusy();
-            try
+            var done = new ManualResetEventSlim();
+            Action run = () =>
             {
-                if (onUi) _ui.Invoke(command);
-                else command();
-            }
-            catch (Exception e)
-            {
-                Print("error: " + Describe(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e));
-            }
+                try { command(); }
+                catch (Exception e) { Print("error: " + Describe(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e)); }
+                finally { done.Set(); }
+            };
+            if (onUi) _ui.BeginInvoke(run);
+            else run();
+            // A message box the command shows keeps it running until the next line answers it.
+            while (!done.Wait(20) && !_asking) { }
             WaitSettled(busy);
             return Take();
         }
@@ -244,9 +246,9 @@ namespace PhoneHost
             var screen = Screens().First();
             var prefix = Dialog() != null ? "dialog: " : "page: ";
             var header = Dialog() != null ? Name(screen) : _frame.CurrentSource.OriginalString;
-            var items = Get(PageModel, "Items") as IEnumerable;
-            if (Dialog() == null && items != null)
-                foreach (var item in items)
+            var tabs = Get(PageModel, "Items") as IEnumerable;
+            if (Dialog() == null && tabs != null)
+                foreach (var item in tabs)
                     header += " " + (item == screen ? "[" + Get(item, "DisplayName") + "]" : Get(item, "DisplayName"));
             Print(prefix + header);
             foreach (var p in screen.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
@@ -261,9 +263,13 @@ namespace PhoneHost
                     Print(prefix + p.Name + " = " + Text(value));
                     continue;
                 }
-                var n = 0;
-                foreach (var item in list) Print(prefix + p.Name + "[" + ++n + "] = " + Text(item));
-                if (n == 0) Print(prefix + p.Name + " = (empty)");
+                var items = list.Cast<object>().ToList();
+                if (items.All(i => i != null && Simple(i.GetType())))
+                {
+                    Print(prefix + p.Name + " = [" + string.Join(", ", items.Select(Text)) + "]");
+                    continue;
+                }
+                for (var n = 0; n < items.Count; n++) Print(prefix + p.Name + "[" + (n + 1) + "] = " + Text(items[n]));
             }
         }
 
@@ -274,6 +280,7 @@ namespace PhoneHost
             if (p.Name == "DisplayName") return true;
             if (Stub(p.DeclaringType)) return false;
             if (t.IsEnum || Simple(t)) return true;
+            if (t.IsInterface && !typeof(IEnumerable).IsAssignableFrom(t)) return false;
             if (t.IsGenericType && t.GetGenericArguments().Any(a => Stub(a) && !a.IsEnum)) return false;
             return typeof(IEnumerable).IsAssignableFrom(t) || t.Assembly.GetName().Name.StartsWith("Fensalix");
         }
@@ -379,28 +386,22 @@ namespace PhoneHost
                     return;
                 }
             }
-            var target = screens.FirstOrDefault(s => s.GetType().GetMethod(action) != null);
+            var target = screens.FirstOrDefault(s => s.GetType().GetMethods().Any(m => m.Name == action));
             if (target == null) throw new ArgumentException("no action " + action);
-            var guard = target.GetType().GetProperty("Can" + action);
-            if (guard != null && !(bool)guard.GetValue(target, null)) throw new InvalidOperationException(action + " is disabled");
-            var method = target.GetType().GetMethod(action);
-            var used = false;
-            var args = method.GetParameters().Select(p =>
-            {
-                if (!used && item != null && p.ParameterType.IsInstanceOfType(item)) { used = true; return item; }
-                var property = target.GetType().GetProperty(p.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                if (property != null) return property.GetValue(target, null);
-                return p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
-            }).ToArray();
-            method.Invoke(target, args);
+            if (!Caliburn.Micro.Action.Invoke(target, action, View(target), item)) throw new InvalidOperationException(action + " is disabled");
         }
 
         /// <summary>The element named so in the screen's view (for the page model, the page).</summary>
         private static T Find<T>(object screen, string name) where T : class
         {
-            var getView = screen == null ? null : screen.GetType().GetMethod("GetView", new[] { typeof(object) });
-            var view = getView == null ? null : getView.Invoke(screen, new object[] { null }) as FrameworkElement;
+            var view = View(screen);
             return view == null ? null : view.FindName(name) as T;
+        }
+
+        private static FrameworkElement View(object screen)
+        {
+            var aware = screen as Caliburn.Micro.IViewAware;
+            return aware == null ? null : aware.GetView() as FrameworkElement;
         }
 
         private static object Get(object o, string property)

@@ -31,7 +31,7 @@ namespace FensalixServices
         {
             var server = new Server(port, dataDir);
             server._listener.Start();
-            server.Loop();
+            Task.Run(server.LoopAsync);
             return server;
         }
 
@@ -54,7 +54,7 @@ namespace FensalixServices
             _listener.Close();
         }
 
-        async void Loop()
+        async Task LoopAsync()
         {
             while (true)
             {

@@ -59,8 +59,8 @@ namespace Fensalix.App.ViewModels
 
         public void SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Assumes at least one added item; clearing the selection below raises this event
-            // again with none added.
+            // Clearing the selection below raises this event again with none added.
+            if (e.AddedItems.Count == 0) return;
             var item = e.AddedItems[0] as AlbumDisplay;
             var albumDisplay = item;
 

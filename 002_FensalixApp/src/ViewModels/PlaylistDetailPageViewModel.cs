@@ -74,13 +74,13 @@ namespace Fensalix.App.ViewModels
         /// Async void event handler; nothing runs when authorisation is refused.
         /// </summary>
         public async void SelectionChanged(object sender, SelectionChangedEventArgs e) {
+            // Clearing the selection below raises this event again with no added items.
+            if (e.AddedItems.Count == 0) return;
 
             bool authed = await AuthService.EnsureAuthorized();
 
             if (authed) {
-                // Clearing the selection below raises this event again with no added items, so
-                // indexing AddedItems[0] depends on authorisation being awaited first; a null
-                // track gives index -1.
+                // A null track gives index -1.
                 var selectedTrack = e.AddedItems[0] as TrackDisplay;
                 var selectedTrackIndex = Songs.IndexOf(selectedTrack);
 
