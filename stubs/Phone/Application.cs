@@ -161,6 +161,9 @@ namespace System.Windows
         /// </summary>
         public static Application Start(Func<Application> create, Uri launchUri = null)
         {
+            // The phone gives the app's isolated store (the folder isostore:) these folders.
+            Directory.CreateDirectory("isostore:/Shared/Media");
+            Directory.CreateDirectory("isostore:/Shared/ShellContent");
             return Dispatcher.StartUiThread().Invoke(() =>
             {
                 var app = create();

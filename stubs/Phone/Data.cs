@@ -153,6 +153,8 @@ namespace System.Windows.Data
             else if (value == null && b.TargetNullValue != null) value = b.TargetNullValue;
             if (b.StringFormat != null && value != null) value = string.Format(b.StringFormat, value);
             if (value != null && _property.PropertyType == typeof(string) && !(value is string)) value = value.ToString();
+            else if (value == null && _property.PropertyType.IsValueType) value = _property.GetMetadata(_property.OwnerType).DefaultValue;
+            else if (value is IConvertible && _property.PropertyType.IsPrimitive) value = System.Convert.ChangeType(value, _property.PropertyType, CultureInfo.InvariantCulture);
             _updating = true;
             try { _target.SetValue(_property, value); }
             finally { _updating = false; }

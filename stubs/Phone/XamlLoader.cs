@@ -1,11 +1,13 @@
 // Stand-in for the Windows Phone SDK's XAML loader (System.Windows.Markup.XamlReader and what
-// Application.LoadComponent does): builds the objects a XAML file declares. Markup extensions
-// ({Binding}, {StaticResource}) are not evaluated; styles and templates are kept, not applied.
+// Application.LoadComponent does): builds the objects a XAML file declares. A plain {Binding Path}
+// binds; other markup extensions are not evaluated; styles and templates are kept, not applied.
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -94,7 +96,11 @@ namespace System.Windows
                 if (attribute.IsNamespaceDeclaration || ns == X || ns == Mc || ignorable.Contains(ns)) continue;
                 var value = attribute.Value;
                 if (value.StartsWith("{}")) value = value.Substring(2);
-                else if (value.StartsWith("{")) continue;
+                else if (value.StartsWith("{"))
+                {
+                    Bind(obj, attribute.Name.LocalName, value);
+                    continue;
+                }
                 var local = attribute.Name.LocalName;
                 var dot = local.IndexOf('.');
                 if (dot > 0)
@@ -141,6 +147,17 @@ namespace System.Windows
                     else property.SetValue(obj, value, null);
                 }
             }
+        }
+
+        private static readonly Regex PlainBinding = new Regex(@"^\{Binding(?:\s+(?:Path=)?([\w.]+))?\s*\}$");
+
+        /// <summary>"{Binding Path}" binds the dependency property to the element's DataContext.</summary>
+        private static void Bind(object obj, string name, string value)
+        {
+            var match = PlainBinding.Match(value);
+            var field = obj.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+            if (match.Success && field != null && obj is DependencyObject)
+                BindingOperations.SetBinding((DependencyObject)obj, (DependencyProperty)field.GetValue(null), new Binding(match.Groups[1].Value));
         }
 
         private static object Key(XElement e)

@@ -157,7 +157,7 @@ namespace PhoneHost
                 if (dialog != _dialog) Print("dialog: " + (dialog == null ? "closed" : Name(dialog)));
                 _dialog = dialog;
             }
-            catch (InvalidOperationException)
+            catch (Exception)
             {
                 // A list changed while read; the next poll sees it.
             }
@@ -215,7 +215,6 @@ namespace PhoneHost
             return ((int)t.TotalMinutes).ToString(CultureInfo.InvariantCulture) + ":" + t.Seconds.ToString("00", CultureInfo.InvariantCulture);
         }
 
-        // The screen: the open dialog's view model, else the page's active pivot item, else the page's.
         private object Dialog()
         {
             var window = RadWindow.OpenWindows.LastOrDefault();
@@ -232,6 +231,7 @@ namespace PhoneHost
             }
         }
 
+        /// <summary>The screens in front: the open dialog's view model, else the page's active pivot item, then the page's.</summary>
         private IEnumerable<object> Screens()
         {
             var dialog = Dialog();
@@ -251,6 +251,7 @@ namespace PhoneHost
                 foreach (var item in tabs)
                     header += " " + (item == screen ? "[" + Get(item, "DisplayName") + "]" : Get(item, "DisplayName"));
             Print(prefix + header);
+            if (screen == null) return;
             foreach (var p in screen.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (p.GetIndexParameters().Length > 0 || !Shown(p)) continue;
@@ -363,7 +364,7 @@ namespace PhoneHost
             return all[i - 1];
         }
 
-        /// <summary>Taps ACTION: the app bar's button or menu item for it, else the screen's action (on item N of LIST if given).</summary>
+        /// <summary>Taps ACTION: the active pivot item's action, else the app bar's button or menu item for it, else the page's action (on item N of LIST if given).</summary>
         private void Tap(string action, string listAndN)
         {
             object item = null;
@@ -374,7 +375,7 @@ namespace PhoneHost
                 var owner = screens.FirstOrDefault(s => Find<FrameworkElement>(s, words[0]) != null || Get(s, words[0]) is IEnumerable) ?? screens[0];
                 item = Item(owner, words[0], words.Length > 1 ? words[1] : "");
             }
-            else if (Dialog() == null)
+            else if (Dialog() == null && !(screens.Count > 1 && screens[0].GetType().GetMethods().Any(m => m.Name == action)))
             {
                 var bar = ((PhoneApplicationPage)_frame.Content).ApplicationBar;
                 var button = bar == null ? null : bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()).FirstOrDefault(b => Equals(Get(b, "Message"), action));

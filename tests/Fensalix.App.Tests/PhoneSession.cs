@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using FensalixServices;
+using Microsoft.Phone.BackgroundAudio;
 using PhoneHost;
 using Xunit;
 
@@ -47,10 +49,12 @@ namespace Fensalix.App.Tests
             return output;
         }
 
-        /// <summary>Quits the app; the data folder stays for a next session.</summary>
+        /// <summary>Quits the app and stops the player; the data folder stays for a next session.</summary>
         public void Dispose()
         {
             if (!_shell.Closed) _shell.Run("quit");
+            if (BackgroundAudioPlayer.Instance.PlayerState != PlayState.Stopped) BackgroundAudioPlayer.Instance.Stop();
+            BackgroundAudioPlayer.WaitIdle(TimeSpan.FromSeconds(5));
         }
 
         static void StartServices()
@@ -63,7 +67,8 @@ namespace Fensalix.App.Tests
             var url = "http://127.0.0.1:" + port;
             Environment.SetEnvironmentVariable("FENSALIX_GOOGLE_URL", url);
             Environment.SetEnvironmentVariable("FENSALIX_ZUNE_URL", url);
-            _server = Server.Start(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            // Started off the test's context, which would wait for the server's loop to end.
+            _server = Task.Run(() => Server.Start(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"))).Result;
         }
     }
 }
