@@ -101,7 +101,7 @@ namespace Caliburn.Micro
         {
             var method = target.GetType().GetMethods().FirstOrDefault(m => m.Name == MethodName);
             if (method == null) throw new MissingMethodException(target.GetType().FullName, MethodName);
-            var guard = target.GetType().GetProperty("Can" + MethodName);
+            var guard = Guard(target.GetType());
             if (guard != null && !(bool)guard.GetValue(target, null)) return false;
             var used = false;
             var args = method.GetParameters().Select((p, i) =>
@@ -123,6 +123,12 @@ namespace Caliburn.Micro
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
             return true;
+        }
+
+        /// <summary>The Can guard: CanM, or CanX for an async action XAsync.</summary>
+        private PropertyInfo Guard(Type type)
+        {
+            return type.GetProperty("Can" + MethodName) ?? (MethodName.EndsWith("Async") ? type.GetProperty("Can" + MethodName.Substring(0, MethodName.Length - 5)) : null);
         }
 
         /// <summary>$source, $eventArgs, $dataContext, 'text', a target property, else the text itself.</summary>
@@ -159,12 +165,12 @@ namespace Caliburn.Micro
 
         private void OnTargetPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == "Can" + MethodName) UpdateAvailability(sender);
+            if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == "Can" + MethodName || "Can" + MethodName == e.PropertyName + "Async") UpdateAvailability(sender);
         }
 
         private void UpdateAvailability(object target)
         {
-            var guard = target == null ? null : target.GetType().GetProperty("Can" + MethodName);
+            var guard = target == null ? null : Guard(target.GetType());
             if (guard == null) return;
             var enabled = (bool)guard.GetValue(target, null);
             if (_appBarItem != null) _appBarItem.IsEnabled = enabled;

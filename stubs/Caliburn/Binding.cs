@@ -77,10 +77,14 @@ namespace Caliburn.Micro
                 {
                     var target = named.Value as FrameworkElement;
                     var convention = target == null || target == element ? null : ConventionManager.GetElementConvention(target.GetType());
-                    var property = type.GetProperty(named.Key);
+                    // A_B names the property path A.B.
+                    var path = named.Key.Replace('_', '.');
+                    var parts = path.Split('.');
+                    var property = type.GetProperty(parts[0]);
+                    for (var i = 1; i < parts.Length && property != null; i++) property = property.PropertyType.GetProperty(parts[i]);
                     if (convention == null) continue;
                     if (type.GetMethods().Any(m => m.Name == named.Key)) new ActionMessage { MethodName = named.Key }.Attach(target, convention.EventName);
-                    else if (property != null) convention.ApplyBinding(type, named.Key, property, target, convention);
+                    else if (property != null) convention.ApplyBinding(type, path, property, target, convention);
                 }
                 var bar = element is PhoneApplicationPage ? ((PhoneApplicationPage)element).ApplicationBar : null;
                 foreach (var item in bar == null ? new object[0] : bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()))
@@ -185,11 +189,12 @@ namespace Caliburn.Micro
             var selectionChanged = itemsControl.GetType().GetEvent("SelectionChanged");
             var selectedItem = itemsControl.GetType().GetProperty("SelectedItem");
             if (itemsControl.ItemTemplate != null || !string.IsNullOrEmpty(itemsControl.DisplayMemberPath) || selectionChanged == null || selectedItem == null) return;
+            // Shown on the next turn, when the phone lays the list out (after the page's model activates).
             selectionChanged.AddEventHandler(itemsControl, new SelectionChangedEventHandler((s, e) =>
             {
-                foreach (var item in e.AddedItems) ShowView(item);
+                foreach (var item in e.AddedItems) itemsControl.Dispatcher.BeginInvoke(() => ShowView(item));
             }));
-            ShowView(selectedItem.GetValue(itemsControl, null));
+            itemsControl.Dispatcher.BeginInvoke(() => ShowView(selectedItem.GetValue(itemsControl, null)));
         }
 
         private static void ShowView(object model)

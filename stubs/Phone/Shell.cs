@@ -218,6 +218,7 @@ namespace Microsoft.Phone.Shell
             if (handler != null) handler(this, new ClosingEventArgs());
             if (Application.Current != null) Application.Current.RaiseExit();
             Deployment.Current.Dispatcher.StopTimers();
+            Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.AppClosed();
         }
 
         private static PhoneApplicationFrame Frame

@@ -96,7 +96,7 @@ namespace System.Windows.Threading
                     var now = DateTime.UtcNow;
                     if (_waitingForUser > 0) return true;
                     if (_queue.Count == 0 && !_busy && NextDue() > now.AddMilliseconds(50)
-                        && (_pending == 0 || now - _lastWork > TimeSpan.FromSeconds(1)))
+                        && (_pending <= 0 || now - _lastWork > TimeSpan.FromSeconds(1)))
                         return true;
                     if (now >= end) return false;
                     Monitor.Wait(_queue, 20);
@@ -137,10 +137,14 @@ namespace System.Windows.Threading
             }
         }
 
-        /// <summary>The app's process ends: its timers stop.</summary>
+        /// <summary>The app's process ends: its timers stop and its unfinished async methods are dropped.</summary>
         internal void StopTimers()
         {
-            lock (_queue) _timers.Clear();
+            lock (_queue)
+            {
+                _timers.Clear();
+                _pending = 0;
+            }
         }
 
         private DateTime NextDue()

@@ -67,12 +67,12 @@ namespace PhoneHost
                 case "ok": return Answer(MessageBoxResult.OK);
                 case "cancel": return Answer(MessageBoxResult.Cancel);
                 case "wait": return Do(() => Thread.Sleep(TimeSpan.FromSeconds(double.Parse(arg, CultureInfo.InvariantCulture))), false);
-                case "tiles": return Do(() => { foreach (var t in ShellTile.ActiveTiles) Print("tile: " + t.NavigationUri.OriginalString + " | " + t.TileData.Title + " | " + t.TileData.BackTitle + " | " + t.TileData.BackContent); }, false);
+                case "tiles": return Do(() => { foreach (var t in ShellTile.ActiveTiles) Print("tile: " + t.NavigationUri.OriginalString + " | " + t.TileData.Title + " | " + t.TileData.BackTitle + " | " + t.TileData.BackContent + " | " + t.TileData.BackgroundImage); }, false);
                 case "hub": return Do(Hub, false);
                 case "player": return Do(Player, false);
                 case "quit": return Quit();
             }
-            if (_asking)
+            if (_asking && words[0] != "show")
             {
                 Print("message: " + _message);
                 Print("error: a message box is open: answer ok or cancel");
@@ -92,7 +92,8 @@ namespace PhoneHost
                 case "resume": command = () => PhoneApplicationService.Current.Resume(); break;
                 default: Print("error: unknown command: " + words[0]); return Take();
             }
-            return Do(command, true);
+            // The screen stays readable behind a message box, whose wait holds the UI thread.
+            return Do(command, words[0] != "show" || !_asking);
         }
 
         private void Hook(PhoneApplicationFrame frame)
@@ -251,6 +252,10 @@ namespace PhoneHost
                 foreach (var item in tabs)
                     header += " " + (item == screen ? "[" + Get(item, "DisplayName") + "]" : Get(item, "DisplayName"));
             Print(prefix + header);
+            var bar = Dialog() == null ? ((PhoneApplicationPage)_frame.Content).ApplicationBar : null;
+            // The app bar: buttons by icon, then menu items by text; "(off)" when disabled.
+            if (bar != null) Print("page: ApplicationBar = [" + string.Join(", ", bar.Buttons.Cast<IApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<IApplicationBarMenuItem>())
+                .Select(b => (b is IApplicationBarIconButton ? Path.GetFileName(((IApplicationBarIconButton)b).IconUri.OriginalString) : b.Text) + (b.IsEnabled ? "" : " (off)"))) + "]");
             if (screen == null) return;
             foreach (var p in screen.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
@@ -351,6 +356,7 @@ namespace PhoneHost
             var jumpList = Screens().Select(s => Find<RadJumpList>(s, list)).FirstOrDefault(l => l != null);
             if (jumpList == null) throw new ArgumentException("no jump list " + list);
             if (!jumpList.TapGroupPickerItem(key)) throw new ArgumentException("no picker item " + key);
+            Print("page: top: " + Text(Get(jumpList.TopVisibleItem, "Key") ?? jumpList.TopVisibleItem));
         }
 
         /// <summary>Item n (from 1) of the list: the items its element shows, else the view model's property.</summary>
@@ -369,6 +375,11 @@ namespace PhoneHost
         {
             object item = null;
             var screens = Screens().ToList();
+            // A check box or toggle switch named so toggles as a tap on it would.
+            var toggle = listAndN == null ? screens.Select(s => Find<Control>(s, action)).FirstOrDefault(c => c is CheckBox || c is ToggleSwitch) : null;
+            if (toggle is CheckBox) typeof(System.Windows.Controls.Primitives.ButtonBase).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(toggle, null);
+            else if (toggle != null) ((ToggleSwitch)toggle).IsChecked = ((ToggleSwitch)toggle).IsChecked != true;
+            if (toggle != null) return;
             if (listAndN != null)
             {
                 var words = listAndN.Split(' ');

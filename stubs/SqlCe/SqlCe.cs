@@ -35,17 +35,18 @@ namespace System.Data.SqlServerCe
             set
             {
                 _connectionString = value;
-                Inner.ConnectionString = new SqliteConnectionStringBuilder { DataSource = DataSourcePath(value), FailIfMissing = true }.ConnectionString;
             }
         }
 
         public override string Database { get { return ""; } }
-        public override string DataSource { get { return Inner.DataSource; } }
+        public override string DataSource { get { return DataSourcePath(_connectionString); } }
         public override string ServerVersion { get { return "3.5"; } }
         public override ConnectionState State { get { return Inner.State; } }
 
+        /// <summary>The path is resolved when the connection opens, as the phone's store is the running app's.</summary>
         public override void Open()
         {
+            Inner.ConnectionString = new SqliteConnectionStringBuilder { DataSource = DataSourcePath(_connectionString), FailIfMissing = true }.ConnectionString;
             Inner.Open();
             using (var command = new SqliteCommand("PRAGMA foreign_keys = ON", Inner)) command.ExecuteNonQuery();
         }

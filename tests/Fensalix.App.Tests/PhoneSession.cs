@@ -57,8 +57,14 @@ namespace Fensalix.App.Tests
             BackgroundAudioPlayer.WaitIdle(TimeSpan.FromSeconds(5));
         }
 
+        /// <summary>The services' data folder, a copy reset at each session's start: a test may edit it between syncs.</summary>
+        public static string ServicesData { get; private set; }
+
         static void StartServices()
         {
+            var data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
+            ServicesData = ServicesData ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fensalix-services-" + Guid.NewGuid().ToString("N"))).FullName;
+            foreach (var file in Directory.GetFiles(data)) File.Copy(file, Path.Combine(ServicesData, Path.GetFileName(file)), true);
             if (_server != null) return;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -68,7 +74,7 @@ namespace Fensalix.App.Tests
             Environment.SetEnvironmentVariable("FENSALIX_GOOGLE_URL", url);
             Environment.SetEnvironmentVariable("FENSALIX_ZUNE_URL", url);
             // Started off the test's context, which would wait for the server's loop to end.
-            _server = Task.Run(() => Server.Start(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"))).Result;
+            _server = Task.Run(() => Server.Start(port, ServicesData)).Result;
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Fensalix.Tests
             var playlistId = DbFactory.Get(false).Playlists.Single().Id;
             new MusicManager().InitPlaylist(PlaylistType.Playlist, playlistId, isShuffling: true);
 
-            var agent = new MusicManagerAgent();
+            var agent = QueueTests.Agent;
             agent.GetFirstTrack();
 
             Assert.Equal(new[] { tracks[0].Id, tracks[2].Id }.OrderBy(id => id), agent.ShuffledTracks.OrderBy(id => id));

@@ -403,6 +403,8 @@ namespace Fensalix.App.ViewModels
             // answer but Cancel starts a sync with no second prompt.
             if (PromptForRefresh && await AuthService.EnsureAuthorized())
             {
+                // The menu says sign out even when the sync is declined.
+                SetButtonStates();
                 if (MessageBox.Show("This appears to be the first time you have run Gooroovster, would you like to synchronize all your songs and playlists now?", "Synchronize", MessageBoxButton.OKCancel) != MessageBoxResult.Cancel)
                     ProcessRefreshAll(false);
             }

@@ -159,8 +159,6 @@ namespace Fensalix.App.ViewModels
 
         private void LoadSettings()
         {
-            // AppSettings is only set here, so SaveSettings relies on activation having happened
-            // first.
             AppSettings = Helper.GetAppSettings();
 
             IgnoreTheAndA = AppSettings.IgnoreTheAndA;
@@ -168,6 +166,8 @@ namespace Fensalix.App.ViewModels
 
         private void SaveSettings()
         {
+            // Read afresh, so a reset sync time or a track change meanwhile is not written over.
+            AppSettings = Helper.GetAppSettings();
             AppSettings.IgnoreTheAndA = IgnoreTheAndA;
 
             Helper.SaveAppSettings(AppSettings);

@@ -481,6 +481,12 @@ namespace Fensalix.Core.Services
                     appSettings.IsShuffleStartingTrackRelevant = false;
                     appSettings.CurrentTrackNumber = ShuffledTracks.IndexOf(getTrackByIndex(appSettings.CurrentTrackNumber).Id);
                 }
+                // Switched on from the now-playing page: the move starts from the playing song's place.
+                else if (appSettings.NowPlayingTrackId != null)
+                {
+                    appSettings.CurrentTrackNumber = CalculateResetCurrentTrackNumber(appSettings, ShuffledTracks.IndexOf((Guid)appSettings.NowPlayingTrackId));
+                }
+                appSettings.NowPlayingTrackId = null;
                 var trackId = ShuffledTracks.ElementAt(appSettings.CurrentTrackNumber);
                 var track = _queryContext.FindTrack(trackId);
                 trackDto = TrackDto.Track2TrackDto(track);

@@ -171,6 +171,12 @@ namespace Microsoft.Phone.BackgroundAudio
             return true;
         }
 
+        /// <summary>Stand-in helper: the app's process ends, and with it its handlers.</summary>
+        internal static void AppClosed()
+        {
+            App.PlayStateChanged = null;
+        }
+
         private static void Act(UserAction action, object param)
         {
             AudioTrack track;
