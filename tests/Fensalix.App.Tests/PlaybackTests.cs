@@ -108,9 +108,23 @@ namespace Fensalix.App.Tests
         }
 
         [Fact]
+        public void ASongPlayedFromSearchGetsAHubLinkThatPlaysIt()
+        {
+            var data = Copy();
+            string link;
+            using (var phone = new PhoneSession(null, data))
+            {
+                phone.Script("pivot search", "type SearchCriteria Sample", "tap Search", "select radJumpList 1");
+                link = phone.Run("hub").Single(l => l.StartsWith("hub: Sample | ")).Substring("hub: Sample | ".Length);
+            }
+            Assert.Equal("/MainPage.xaml?Location=History&PlaylistType=Song&Id=00000000-0000-0000-0001-000000000008&CurrentTrackNumber=0", link);
+            using (var phone = new PhoneSession(link, data))
+                Assert.StartsWith("player: Playing | Sample |", phone.Run("player").Single());
+        }
+
+        [Fact]
         public void AHubLinkWithoutItsIdOpensTheMainPage()
         {
-            // As the hub keeps a song played from search.
             using (var phone = new PhoneSession("/MainPage.xaml?Location=History&PlaylistType=Song&Id=&CurrentTrackNumber=0"))
             {
                 Assert.Contains("page: /Views/MainPage.xaml?PromptForRefresh=True", phone.Started);

@@ -341,8 +341,8 @@ namespace Fensalix.Core.Services
         }
 
         /// <summary>
-        /// Gives the selected id as a string for the hub context. Genre and any unknown type use
-        /// SelectedGenreId.
+        /// Gives the selected id as a string for the hub context: a single song gives SelectedSongId;
+        /// Genre and any unknown type use SelectedGenreId.
         /// </summary>
         private static string GetIdForMusicHub(AppSettings appSettings)
         {
@@ -356,6 +356,8 @@ namespace Fensalix.Core.Services
                     return appSettings.SelectedSongsId.ToString();
                 case PlaylistType.Playlist:
                     return appSettings.SelectedPlaylistId.ToString();
+                case PlaylistType.Song:
+                    return appSettings.SelectedSongId.ToString();
                 case PlaylistType.Genre:
                 default:
                     return appSettings.SelectedGenreId.ToString();
