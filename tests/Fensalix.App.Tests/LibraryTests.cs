@@ -57,6 +57,11 @@ namespace Fensalix.App.Tests
                 Assert.Contains("page: /Views/AlbumDetailPage.xaml?SelectedAlbumId=2", phone.Run("select SharedData_ArtistAlbums 1"));
                 phone.Script("back", "pivot songs", "select SharedData_ArtistSongs 2");
                 Assert.Equal("Dusk", Playing(phone));
+                // Back on the page, a tapped song plays from the list that is shown.
+                phone.Script("back", "select SharedData_ArtistSongs 3");
+                Assert.Equal("Gale", Playing(phone));
+                phone.Run("tap SkipNext");
+                Assert.Equal("Morning", Playing(phone));
                 phone.Script("back", "back", "tap Play Artists 1");
                 Assert.Equal("Sample", Playing(phone));
             }
