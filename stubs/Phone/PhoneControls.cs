@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using Microsoft.Phone.Shell;
 
 namespace Microsoft.Phone.Controls
@@ -74,17 +75,10 @@ namespace Microsoft.Phone.Controls
     }
 
     /// <summary>Shows one item at a time; the first item is selected when items arrive.</summary>
-    public partial class Pivot : ItemsControl
+    public partial class Pivot : Selector
     {
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(Pivot), new PropertyMetadata(null, (d, e) => ((Pivot)d).OnSelectedItemChanged(e.OldValue, e.NewValue)));
-        public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Pivot), new PropertyMetadata(-1, (d, e) => ((Pivot)d).OnSelectedIndexChanged((int)e.NewValue)));
         public static readonly DependencyProperty HeaderTemplateProperty = DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(Pivot), null);
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(Pivot), null);
-        private bool _syncing;
-
-        public object SelectedItem { get { return GetValue(SelectedItemProperty); } set { SetValue(SelectedItemProperty, value); } }
-
-        public int SelectedIndex { get { return (int)GetValue(SelectedIndexProperty); } set { SetValue(SelectedIndexProperty, value); } }
 
         public DataTemplate HeaderTemplate { get { return (DataTemplate)GetValue(HeaderTemplateProperty); } set { SetValue(HeaderTemplateProperty, value); } }
 
@@ -92,28 +86,10 @@ namespace Microsoft.Phone.Controls
 
         public DataTemplate TitleTemplate { get; set; }
 
-        public event SelectionChangedEventHandler SelectionChanged;
-
         protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
             if (SelectedItem == null && Items.Count > 0) SelectedIndex = 0;
-        }
-
-        private void OnSelectedItemChanged(object oldItem, object newItem)
-        {
-            _syncing = true;
-            SelectedIndex = Items.IndexOf(newItem);
-            _syncing = false;
-            var handler = SelectionChanged;
-            if (handler != null)
-                handler(this, new SelectionChangedEventArgs(oldItem == null ? new object[0] : new[] { oldItem }, newItem == null ? new object[0] : new[] { newItem }) { OriginalSource = this });
-        }
-
-        private void OnSelectedIndexChanged(int index)
-        {
-            if (_syncing) return;
-            SelectedItem = index >= 0 && index < Items.Count ? Items[index] : null;
         }
     }
 

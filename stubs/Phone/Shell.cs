@@ -81,30 +81,19 @@ namespace Microsoft.Phone.Shell
         }
     }
 
-    public partial class ApplicationBarIconButton : IApplicationBarIconButton
+    /// <summary>A menu item with an icon (here it shares the menu item's state and taps).</summary>
+    public partial class ApplicationBarIconButton : ApplicationBarMenuItem, IApplicationBarIconButton
     {
         public ApplicationBarIconButton()
         {
-            IsEnabled = true;
         }
 
-        public ApplicationBarIconButton(Uri iconUri) : this()
+        public ApplicationBarIconButton(Uri iconUri)
         {
             IconUri = iconUri;
         }
 
         public Uri IconUri { get; set; }
-        public bool IsEnabled { get; set; }
-        public string Text { get; set; }
-
-        public event EventHandler Click;
-
-        /// <summary>Stand-in helper: the user taps the button (nothing happens while it is disabled).</summary>
-        public void PerformClick()
-        {
-            var handler = Click;
-            if (IsEnabled && handler != null) handler(this, EventArgs.Empty);
-        }
     }
 
     public static partial class SystemTray
