@@ -21,13 +21,7 @@ namespace Fensalix.App.Tests
         /// <summary>The app on a copy of a signed-in, synced phone.</summary>
         static PhoneSession Phone()
         {
-            var to = Path.Combine(Path.GetTempPath(), "fensalix-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(Synced.Value, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(to + file.Substring(Synced.Value.Length)));
-                File.Copy(file, to + file.Substring(Synced.Value.Length));
-            }
-            return new PhoneSession(null, to);
+            return new PhoneSession(null, PhoneSession.CopyOf(Synced.Value));
         }
 
         static string Playing(PhoneSession phone)

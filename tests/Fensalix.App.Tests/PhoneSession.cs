@@ -57,6 +57,18 @@ namespace Fensalix.App.Tests
             BackgroundAudioPlayer.WaitIdle(TimeSpan.FromSeconds(5));
         }
 
+        /// <summary>A new temporary data folder holding a copy of dataDir's files.</summary>
+        public static string CopyOf(string dataDir)
+        {
+            var to = Path.Combine(Path.GetTempPath(), "fensalix-" + Guid.NewGuid().ToString("N"));
+            foreach (var file in Directory.GetFiles(dataDir, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(to + file.Substring(dataDir.Length)));
+                File.Copy(file, to + file.Substring(dataDir.Length));
+            }
+            return to;
+        }
+
         /// <summary>The services' data folder, a copy reset at each session's start: a test may edit it between syncs.</summary>
         public static string ServicesData { get; private set; }
 

@@ -25,13 +25,7 @@ namespace Fensalix.App.Tests
 
         static string Copy()
         {
-            var to = Path.Combine(Path.GetTempPath(), "fensalix-" + Guid.NewGuid().ToString("N"));
-            foreach (var file in Directory.GetFiles(Synced.Value, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(to + file.Substring(Synced.Value.Length)));
-                File.Copy(file, to + file.Substring(Synced.Value.Length));
-            }
-            return to;
+            return PhoneSession.CopyOf(Synced.Value);
         }
 
         static void Seek(double seconds)
