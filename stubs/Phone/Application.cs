@@ -122,7 +122,8 @@ namespace System.Windows
             foreach (var dir in dirs)
             {
                 var file = Path.Combine(dir, path);
-                if (File.Exists(file)) return File.OpenRead(file);
+                // A package resource holds no file open: the app may leave it undisposed.
+                if (File.Exists(file)) return new MemoryStream(File.ReadAllBytes(file));
             }
             return assembly == null ? null : assembly.GetManifestResourceStream(path);
         }
