@@ -47,8 +47,8 @@ namespace Fensalix.Agent
         public static TimeSpan Position { get; set; }
 
         /// <summary>
-        /// async void: every path must reach NotifyComplete, and an exception from an awaited track
-        /// lookup escapes to the unhandled-exception handler instead of this method.
+        /// async void: every path must reach NotifyComplete, so an exception from an awaited track
+        /// lookup is recorded for the app here rather than escaping.
         /// </summary>
         protected override async void OnUserAction(
             BackgroundAudioPlayer player,
@@ -56,69 +56,78 @@ namespace Fensalix.Agent
             UserAction action,
             object param)
         {
-            switch (action)
+            try
             {
-                case UserAction.Stop:
-                    player.Stop();
-                    break;
+                switch (action)
+                {
+                    case UserAction.Stop:
+                        player.Stop();
+                        break;
 
-                case UserAction.Pause:
-                    if (player.PlayerState == PlayState.Playing)
-                    {
-                        player.Pause();
-                        Position = player.Position;
-                    }
-                    break;
+                    case UserAction.Pause:
+                        if (player.PlayerState == PlayState.Playing)
+                        {
+                            player.Pause();
+                            Position = player.Position;
+                        }
+                        break;
 
-                case UserAction.SkipNext:
-                    // Setting player.Track starts loading; playback itself begins when TrackReady
-                    // arrives in OnPlayStateChanged.
-                    var nextTrack = await GetNextTrackAsync(skipNext: true);
-                    // GetNextTrackAsync returns null at the end of the playlist, and null is
-                    // assigned here unchecked.
-                    player.Track = nextTrack;
-                    break;
+                    case UserAction.SkipNext:
+                        // Setting player.Track starts loading; playback itself begins when TrackReady
+                        // arrives in OnPlayStateChanged.
+                        var nextTrack = await GetNextTrackAsync(skipNext: true);
+                        // GetNextTrackAsync returns null at the end of the playlist, and null is
+                        // assigned here unchecked.
+                        player.Track = nextTrack;
+                        break;
 
-                case UserAction.SkipPrevious:
-                    var previousTrack = await GetPreviousTrackAsync();
-                    player.Track = previousTrack;
-                    break;
+                    case UserAction.SkipPrevious:
+                        var previousTrack = await GetPreviousTrackAsync();
+                        player.Track = previousTrack;
+                        break;
 
-                case UserAction.FastForward:
-                    player.FastForward();
-                    break;
+                    case UserAction.FastForward:
+                        player.FastForward();
+                        break;
 
-                case UserAction.Seek:
-                    // param is a boxed TimeSpan for Seek; the cast throws if another type is
-                    // passed.
-                    player.Position = (TimeSpan)param;
-                    break;
+                    case UserAction.Seek:
+                        // param is a boxed TimeSpan for Seek; the cast throws if another type is
+                        // passed.
+                        player.Position = (TimeSpan)param;
+                        break;
 
-                case UserAction.Rewind:
-                    player.Rewind();
-                    break;
+                    case UserAction.Rewind:
+                        player.Rewind();
+                        break;
 
-                case UserAction.Play:
-                    if (player.PlayerState == PlayState.Paused)
-                    {
-                        // Restores the stored pause position before resuming.
-                        player.Position = Position;
-                        player.Play();
-                    }
-                    else if (player.PlayerState == PlayState.FastForwarding || player.PlayerState == PlayState.Rewinding)
-                    {
-                        // Releasing a held skip button plays on from where the seek got to.
-                        player.Play();
-                    }
-                    else if (player.PlayerState != PlayState.Playing)
-                    {
-                        // Only reached when the player is not paused, seeking or playing, so a fresh
-                        // start resets volume and loads the first playlist track.
-                        player.Volume = 1.0;
-                        var firstTrack = await GetFirstTrackAsync();
-                        player.Track = firstTrack;
-                    }
-                    break;
+                    case UserAction.Play:
+                        if (player.PlayerState == PlayState.Paused)
+                        {
+                            // Restores the stored pause position before resuming.
+                            player.Position = Position;
+                            player.Play();
+                        }
+                        else if (player.PlayerState == PlayState.FastForwarding || player.PlayerState == PlayState.Rewinding)
+                        {
+                            // Releasing a held skip button plays on from where the seek got to.
+                            player.Play();
+                        }
+                        else if (player.PlayerState != PlayState.Playing)
+                        {
+                            // Only reached when the player is not paused, seeking or playing, so a fresh
+                            // start resets volume and loads the first playlist track.
+                            player.Volume = 1.0;
+                            var firstTrack = await GetFirstTrackAsync();
+                            player.Track = firstTrack;
+                        }
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                // A failed track lookup (no network, no stream address) reaches the app as an error,
+                // and the call still ends below.
+                BackgroundErrorNotifier.AddError(e);
             }
             NotifyComplete();
         }
@@ -128,44 +137,53 @@ namespace Fensalix.Agent
             AudioTrack track,
             PlayState playState)
         {
-            switch (playState)
+            try
             {
-                // When there is no next track the player is stopped instead of being left on the
-                // finished track.
-                case PlayState.TrackEnded:
-                    var nextTrack = await GetNextTrackAsync(trackEnded: true);
-                    if (nextTrack != null)
-                    {
-                        player.Track = nextTrack;
-                    }
-                    else
-                    {
-                        player.Stop();
-                    }
-                    break;
+                switch (playState)
+                {
+                    // When there is no next track the player is stopped instead of being left on the
+                    // finished track.
+                    case PlayState.TrackEnded:
+                        var nextTrack = await GetNextTrackAsync(trackEnded: true);
+                        if (nextTrack != null)
+                        {
+                            player.Track = nextTrack;
+                        }
+                        else
+                        {
+                            player.Stop();
+                        }
+                        break;
 
-                case PlayState.TrackReady:
-                    player.Play();
-                    break;
+                    case PlayState.TrackReady:
+                        player.Play();
+                        break;
 
-                // Buffering has finished, so the tag state moves from "Buffering" to "Playing" for
-                // the app to read.
-                case PlayState.BufferingStopped:
+                    // Buffering has finished, so the tag state moves from "Buffering" to "Playing" for
+                    // the app to read.
+                    case PlayState.BufferingStopped:
 
-                    var data = Helper.DeserializeBackgroundData(track.Tag);
+                        var data = Helper.DeserializeBackgroundData(track.Tag);
                     
-                    data.State = "Playing";
+                        data.State = "Playing";
 
-                    // Tag changes on an AudioTrack must be made between BeginEdit and EndEdit to
-                    // be applied.
-                    track.BeginEdit();
-                    track.Tag = Helper.SerializeBackgroundData(data);
-                    track.EndEdit();
+                        // Tag changes on an AudioTrack must be made between BeginEdit and EndEdit to
+                        // be applied.
+                        track.BeginEdit();
+                        track.Tag = Helper.SerializeBackgroundData(data);
+                        track.EndEdit();
 
-                    break;
+                        break;
 
-                default:
-                    break;
+                    default:
+                        break;
+                }
+            }
+            catch (Exception e)
+            {
+                // A failed track lookup (no network, no stream address) reaches the app as an error,
+                // and the call still ends below.
+                BackgroundErrorNotifier.AddError(e);
             }
             NotifyComplete();
         }

@@ -198,6 +198,8 @@ namespace Fensalix.Google
                 }
             }
 
+            // Closed on every path, error replies included, so their connections are released.
+            using (httpResponse)
             if (httpResponse != null)
             {
                 if (httpResponse.ContentType.StartsWith("text") == false)

@@ -94,8 +94,9 @@ namespace Fensalix.Google
 		{
 			// Each call replaces the container, so cookies from any earlier session are dropped;
 			// the same container is then passed to the later track feed and track URL requests so
-			// they send the cookies set here.
-			CookieContainer = new CookieContainer();
+			// they send the cookies set here. It is kept only once the xt value is read, so a failed
+			// setup is tried again by the next call.
+			var cookieContainer = new CookieContainer();
 
 			var restRequest = new RestRequest("music/listen?u=0");
 
@@ -105,7 +106,7 @@ namespace Fensalix.Google
 
 			// Redirects are followed and the shared container is passed so cookies set along the
 			// redirect chain are collected before the xt value is read.
-			var result = await ExecuteAsync(Host("https://play.google.com"), restRequest, authToken, CookieContainer, true);
+			var result = await ExecuteAsync(Host("https://play.google.com"), restRequest, authToken, cookieContainer, true);
 
 			var restResponse = result as RestResponse;
 
@@ -124,6 +125,7 @@ namespace Fensalix.Google
 			}
 
 			XtCookie = value;
+			CookieContainer = cookieContainer;
 		}
 		// ------------------------------------------------------------------
 		/// <summary>
@@ -352,6 +354,7 @@ namespace Fensalix.Google
 			// stream.
 			if (response.StatusCode != HttpStatusCode.OK)
 			{
+				response.Dispose();
 				return null;
 			}
 

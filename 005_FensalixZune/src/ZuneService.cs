@@ -110,6 +110,7 @@ namespace Fensalix.Zune
             // Only a 200 reply yields a stream; other statuses give null.
             if (httpWebResponse.StatusCode != HttpStatusCode.OK)
             {
+                httpWebResponse.Dispose();
                 return null;
             }
 

@@ -56,6 +56,19 @@ namespace Fensalix.App.Tests
         }
 
         [Fact]
+        public void AStreamAddressThatFailsShowsAsAnAudioError()
+        {
+            using (var phone = new PhoneSession(null, Copy()))
+            {
+                var file = Path.Combine(PhoneSession.ServicesData, "library.json");
+                File.WriteAllText(file, File.ReadAllText(file).Replace("\"Core Dump\",", "\"Core Dump\", \"deleted\": true,"));
+                var shown = phone.Script("pivot songs", "select Songs 2", "wait 0.5");
+                Assert.Contains(shown, l => l.StartsWith("message: Audio error: "));
+                Assert.DoesNotContain(shown, l => l.StartsWith("error: "));
+            }
+        }
+
+        [Fact]
         public void NowPlayingShowsTheTrackHoldsFastForwardAndKeepsRepeat()
         {
             using (var phone = new PhoneSession(null, Copy()))

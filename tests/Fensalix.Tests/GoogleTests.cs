@@ -139,7 +139,11 @@ namespace Fensalix.Tests
         [Fact]
         public async Task MusicCallsWithAnUnknownTokenGetNoSession()
         {
-            await Assert.ThrowsAsync<NullReferenceException>(() => new GoogleService().GetStatusAsync("nobody-auth1", "sid1"));
+            var service = new GoogleService();
+            await Assert.ThrowsAsync<NullReferenceException>(() => service.GetStatusAsync("nobody-auth1", "sid1"));
+            // The failed setup is tried again by the next call.
+            var login = await ServicesFixture.SignIn(service);
+            Assert.Equal(8, (await service.GetStatusAsync(login.AuthToken, login.Sid)).AvailableTracks);
         }
     }
 }
