@@ -78,6 +78,7 @@ namespace Fensalix.Core
             {
                 // Released in finally so a failed deserialize does not leave the mutex held.
                 mtx.ReleaseMutex();
+                mtx.Dispose();
             }
             return returnedObject;
         }
@@ -104,6 +105,7 @@ namespace Fensalix.Core
             finally
             {
                 mtx.ReleaseMutex();
+                mtx.Dispose();
             }
         }
 

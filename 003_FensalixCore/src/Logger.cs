@@ -101,18 +101,24 @@ namespace Fensalix.Core
             {
                 m.WaitOne();
 
-                using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
+                // Released in finally, so a missing log file does not leave the mutex held.
+                try
                 {
-                    IsolatedStorageFileStream file = isf.OpenFile(logFile, FileMode.Open, FileAccess.Read);
-
-                    using (StreamReader reader = new StreamReader(file))
+                    using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
                     {
-                        log = reader.ReadToEnd();
-                        reader.Close();
+                        IsolatedStorageFileStream file = isf.OpenFile(logFile, FileMode.Open, FileAccess.Read);
+
+                        using (StreamReader reader = new StreamReader(file))
+                        {
+                            log = reader.ReadToEnd();
+                            reader.Close();
+                        }
                     }
                 }
-
-                m.ReleaseMutex();
+                finally
+                {
+                    m.ReleaseMutex();
+                }
             }
 
             return log;

@@ -52,6 +52,11 @@ namespace Fensalix.App.Tests
                 // At the track's end the next song plays.
                 Seek(2.9);
                 Assert.StartsWith("player: Playing | Gale |", phone.Script("wait 0.5", "player").Last());
+
+                // Stopped, play starts the current song again.
+                BackgroundAudioPlayer.Instance.Stop();
+                BackgroundAudioPlayer.WaitIdle(TimeSpan.FromSeconds(5));
+                Assert.StartsWith("player: Playing | Gale |", phone.Script("tap PlayPause", "player").Last());
             }
         }
 

@@ -59,7 +59,10 @@ namespace Fensalix.App.Tests
                 var artists = phone.Script("tap RefreshAll", "ok", "cancel", "show");
                 Assert.Equal(new[] { "Anna Lyst", "The Examples" }, Items(artists, "Artists", "ArtistName"));
                 Assert.Equal(new[] { "Breeze", "Dusk", "Echo", "Gale", "Noon", "Sample", "Sunrise" }, Items(phone.Script("pivot songs", "show"), "Songs", "TrackName"));
-                Assert.Equal(new[] { "Recently Added", "Road Trip", "Thumbs Up" }, Items(phone.Script("pivot playlists", "show"), "Playlists", "PlaylistName"));
+                var playlists = phone.Script("pivot playlists", "show");
+                Assert.Equal(new[] { "Recently Added", "Road Trip", "Thumbs Up" }, Items(playlists, "Playlists", "PlaylistName"));
+                // Swept entries are not counted.
+                Assert.Equal(new[] { "1", "2", "2" }, Items(playlists, "Playlists", "TrackCount"));
                 Assert.Equal(new[] { "Sample", "Sunrise" }, Items(phone.Script("select Playlists 2", "show"), "Songs", "TrackName"));
                 Assert.Contains("Blues", Items(phone.Script("back", "pivot genres", "show"), "Genres", "GenreName"));
                 Assert.Equal(3, Core.Helper.GetAppSettings().RequestTime);

@@ -97,9 +97,9 @@ namespace Fensalix.Tests
 
                 Assert.IsType<DebugWriter>(log);
                 Assert.Same(log, db.Log);
-                // C is third of A, B, C, D; an unknown id gives 1.
+                // C is third of A, B, C, D; an unknown id gives -1.
                 Assert.Equal(2, db.GetSongIndex(tracks[0].Id));
-                Assert.Equal(1, db.GetSongIndex(Guid.NewGuid()));
+                Assert.Equal(-1, db.GetSongIndex(Guid.NewGuid()));
             }
         }
     }

@@ -138,6 +138,10 @@ namespace Fensalix.Tests
             agent.GetFirstTrack();
 
             Assert.Equal(new[] { tracks[0].Id, tracks[2].Id }.OrderBy(id => id), agent.ShuffledTracks.OrderBy(id => id));
+            // Moving on keeps the shuffled order.
+            var order = agent.ShuffledTracks;
+            agent.GetNextTrack(skipNext: true);
+            Assert.Same(order, agent.ShuffledTracks);
         }
 
         [Fact]

@@ -82,10 +82,35 @@ namespace Fensalix.Tests
 
             Assert.Equal("D", Name(Agent.GetNextTrack(skipNext: true)));
             Assert.Equal("C", Name(Agent.GetPreviousTrack()));
+            // A playlist started while shuffling is shuffled anew.
+            _manager.InitPlaylist(PlaylistType.Playlist, DbFactory.Get(false).Playlists.Single().Id, 0, true);
+            Agent.GetFirstTrack();
+            Assert.Equal(2, Agent.ShuffledTracks.Count);
 
             // A new start while shuffling plays the tapped song first.
             _manager.InitPlaylist(artistId: 1, currentTrackNumber: 2);
             Assert.Equal("D", Name(Agent.GetFirstTrack()));
+        }
+
+        [Fact]
+        public void ShuffleOffGoesOnAfterThePlayingSongInTheListsOrder()
+        {
+            // The playlist holds D, C; all songs by name are A, B, C, D.
+            var playlistId = DbFactory.Get(false).Playlists.Single().Id;
+            foreach (var list in new[] { Tuple.Create(PlaylistType.Playlist, (Guid?)playlistId, 0, "C"), Tuple.Create(PlaylistType.Songs, (Guid?)null, 2, "D") })
+            {
+                _manager.InitPlaylist(list.Item1, list.Item2, list.Item3, true);
+                var playing = Agent.GetFirstTrack().TrackDto.Id;
+                _manager.InitPlaylist(list.Item1, null, 0, false, playing);
+                Assert.Equal(list.Item4, Name(Agent.GetNextTrack(skipNext: true)));
+            }
+        }
+
+        [Fact]
+        public void ASongListWithoutItsSongGivesNoTrack()
+        {
+            _manager.InitPlaylist(PlaylistType.Song);
+            Assert.Null(Agent.GetFirstTrack().TrackDto);
         }
 
         [Fact]

@@ -52,7 +52,10 @@ namespace Fensalix.App.Services
                 WebTrackFeed wthf = await GoogleService.GetTrackFeedAsync(authToken, sid, requestTime, cToken);
 
                 if (wthf.Playlist == null)
+                {
+                    ProgressService.Hide();
                     return ret;
+                }
 
                 // Each page overwrites these, so the caller gets the values from the last page
                 // that had a playlist.
@@ -118,7 +121,7 @@ namespace Fensalix.App.Services
                 {
                     // Empty strings are filtered out above, so only a null genre maps to "Other"
                     // here.
-                    string nameKey = string.IsNullOrEmpty(genreName) ? "Other" : genreName;
+                    string nameKey = string.IsNullOrEmpty(genreName) ? "Other" : genreName.Truncate(120);
 
                     Genre genre = context.Genres.FirstOrDefault(g => g.GenreName == nameKey);
 
@@ -298,8 +301,9 @@ namespace Fensalix.App.Services
                 // removed playlist.
                 PostProcessPlaylistTracks();
                 PostProcessPlaylists();
-                ProgressService.Hide();
             }
+
+            ProgressService.Hide();
 
             return null;
         }
@@ -368,10 +372,8 @@ namespace Fensalix.App.Services
                         pos++;
                     }
 
-                    // This count comes from the loaded collection. It can include entries still
-                    // flagged deleted that are swept later, so it can exceed the entries in the
-                    // feed.
-                    p.TrackCount = p.PlaylistTracks.Count;
+                    // Entries still flagged deleted are swept later, so they are not counted.
+                    p.TrackCount = p.PlaylistTracks.Count(t => !t.IsDeleted);
 
                     context.SubmitChanges();
                 }

@@ -309,9 +309,9 @@ namespace Fensalix.App.ViewModels
                 case PlayState.Paused:
                     this.Player.Play();
                     break;
-                // In the Stopped state Stop is called again, not Play.
+                // A stopped player starts again from the playlist's current track.
                 case PlayState.Stopped:
-                    this.Player.Stop();
+                    this.Player.Play();
                     break;
             }
         }
@@ -459,8 +459,8 @@ namespace Fensalix.App.ViewModels
 
             double seconds = this.Player.Position.TotalSeconds;
 
-            // Work out the percentage
-            this.Progress = (int)((seconds / this.AudioTrack.Duration.TotalSeconds) * 100D);
+            // Work out the percentage; a track still buffering has no duration yet.
+            this.Progress = this.AudioTrack.Duration.TotalSeconds > 0 ? (int)((seconds / this.AudioTrack.Duration.TotalSeconds) * 100D) : 0;
 
             // Update visual UI
             this.Position = this.Player.Position.ToString(@"mm\:ss");

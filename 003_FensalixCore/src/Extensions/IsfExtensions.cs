@@ -18,19 +18,19 @@ namespace Fensalix.Core.Extensions
                 var resourceInfo = Application.GetResourceStream(new Uri(filename, UriKind.Relative));
 
                 // read the file from the installation location
-                var streamReader = new StreamReader(resourceInfo.Stream);
-
+                using (var streamReader = new StreamReader(resourceInfo.Stream))
                 // CreateFile overwrites an existing file, which the replace case relies on.
-                var storageStream = isf.CreateFile(filename);
+                using (var storageStream = isf.CreateFile(filename))
+                {
+                    var content = streamReader.ReadToEnd();
 
-                var content = streamReader.ReadToEnd();
+                    // write it to storage
+                    var bytes = System.Text.Encoding.UTF8.GetBytes(content);
+                    storageStream.Write(bytes, 0, bytes.Length);
 
-                // write it to storage
-                var bytes = System.Text.Encoding.UTF8.GetBytes(content);
-                storageStream.Write(bytes, 0, bytes.Length);
-
-                streamReader.Close();
-                storageStream.Close();
+                    streamReader.Close();
+                    storageStream.Close();
+                }
             }
         }
 
@@ -43,35 +43,36 @@ namespace Fensalix.Core.Extensions
             {
                 var resourceInfo = Application.GetResourceStream(new Uri(filename, UriKind.Relative));
 
-                var binaryReader = new BinaryReader(resourceInfo.Stream);
-                var storageStream = isf.CreateFile(filename);
-
-                var transferFinished = false;
-                var transferSize = binaryReader.BaseStream.Length;
-                var blockSize = 512;
-                while (!transferFinished)
+                using (var binaryReader = new BinaryReader(resourceInfo.Stream))
+                using (var storageStream = isf.CreateFile(filename))
                 {
-                    // The final short block is written at its exact length. For 1300 bytes the
-                    // writes are 512, 512, then 276.
-                    if (transferSize < 512)
+                    var transferFinished = false;
+                    var transferSize = binaryReader.BaseStream.Length;
+                    var blockSize = 512;
+                    while (!transferFinished)
                     {
-                        blockSize = Convert.ToInt32(transferSize);
-                        storageStream.Write(binaryReader.ReadBytes(blockSize), 0, blockSize);
-                    }
-                    else
-                    {
-                        storageStream.Write(binaryReader.ReadBytes(blockSize), 0, blockSize);
+                        // The final short block is written at its exact length. For 1300 bytes the
+                        // writes are 512, 512, then 276.
+                        if (transferSize < 512)
+                        {
+                            blockSize = Convert.ToInt32(transferSize);
+                            storageStream.Write(binaryReader.ReadBytes(blockSize), 0, blockSize);
+                        }
+                        else
+                        {
+                            storageStream.Write(binaryReader.ReadBytes(blockSize), 0, blockSize);
+                        }
+
+                        transferSize -= 512;
+                        if (transferSize <= 0)
+                        {
+                            transferFinished = true;
+                        }
                     }
 
-                    transferSize -= 512;
-                    if (transferSize <= 0)
-                    {
-                        transferFinished = true;
-                    }
+                    binaryReader.Close();
+                    storageStream.Close();
                 }
-
-                binaryReader.Close();
-                storageStream.Close();
             }
         }
     }

@@ -60,8 +60,8 @@ namespace Fensalix.Core.Model
         }
 
         /// <summary>
-        /// Returns the zero-based position of the track in TrackName order. AsEnumerable moves the
-        /// indexed Select into memory, so all tracks are loaded.
+        /// Returns the zero-based position of the track in TrackName order, or -1 when it is not
+        /// there. AsEnumerable moves the indexed Select into memory, so all tracks are loaded.
         /// </summary>
         public int GetSongIndex(Guid trackId)
         {
@@ -73,7 +73,7 @@ namespace Fensalix.Core.Model
                 .Select((obj, index) => new { Id = obj.Id, Index = index })
                 .SingleOrDefault(t => t.Id == trackId);
 
-            if (foundIndex == null) return 1;
+            if (foundIndex == null) return -1;
 
             return foundIndex.Index;
         }

@@ -236,10 +236,12 @@ namespace Fensalix.Core.Services
 
         /// <summary>
         /// Sets the hub's Now Playing entry from the track and its album art. A recent-play entry
-        /// is written only when that art exists in isolated storage.
+        /// is written only when that art exists in isolated storage. Without a track (song mode
+        /// with no song selected) nothing changes.
         /// </summary>
         private static void UpdateMusicHub(AppSettings appSettings, TrackDto trackDto)
         {
+            if (trackDto == null) return;
             using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 Stream resourceStream;
@@ -293,15 +295,18 @@ namespace Fensalix.Core.Services
 
                     MediaHistory.Instance.WriteRecentPlay(mediaHistoryItemRecent);
                 }
+                // The hub has copied the image, so the art file is not held open.
+                resourceStream.Dispose();
             }
         }
 
         /// <summary>
         /// Sets the back image of the app's first tile to the album art, or clears it when there is
-        /// no art.
+        /// no art. Without a track nothing changes.
         /// </summary>
         private static void UpdateTile(TrackDto trackDto)
         {
+            if (trackDto == null) return;
             using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // First() throws if the app has no active tile.

@@ -20,13 +20,13 @@ namespace Fensalix.App.Framework.Controls
         public static readonly DependencyProperty MyApplicationIdProperty = DependencyProperty.Register(
             MyApplicationIdPropertyName,
             typeof(string),
-            typeof(AdControl),
+            typeof(AdControlEx),
             new PropertyMetadata(string.Empty, OnMyApplicationIdPropertyChanged));
 
         public static readonly DependencyProperty MyAdUnitIdProperty = DependencyProperty.Register(
             MyAdUnitIdPropertyName,
             typeof(string),
-            typeof(AdControl),
+            typeof(AdControlEx),
             new PropertyMetadata(string.Empty, OnMyAdUnitIdPropertyChanged));
 
         public const string MyApplicationIdPropertyName = "MyApplicationId";
