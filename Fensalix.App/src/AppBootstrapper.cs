@@ -168,7 +168,7 @@ namespace Fensalix.App
 
             PhoneContainer.PerRequest<SettingsPageViewModel>();
 
-            PhoneContainer.PerRequest<Fensalix.App.ViewModels.Settings1ViewModel>();
+            PhoneContainer.PerRequest<Fensalix.App.ViewModels.GeneralSettingsViewModel>();
 
             PhoneContainer.PerRequest<ArtistDetailPageViewModel>();
 

@@ -29,13 +29,13 @@ namespace Fensalix.App.ViewModels
             IAuthService authService,
             ISyncService syncService,
             IMusicManager musicManager,
-            Settings1ViewModel settings1ViewModel)
+            GeneralSettingsViewModel generalSettingsViewModel)
             : base(phoneService, navigationService, progressService, busyWatcher, sharedData, authService, syncService, musicManager)
         {
             DisplayName = "settings";
             // The only section for now; it is injected so its own dependencies come from the
             // container.
-            Items.Add(settings1ViewModel);
+            Items.Add(generalSettingsViewModel);
         }
 
         #endregion

@@ -7,17 +7,17 @@ namespace Fensalix.App.ViewModels
     using Fensalix.Core.Model;
     using Services;
 
-    public class Settings1ViewModel : Screen
+    public class GeneralSettingsViewModel : Screen
     {
         private bool _ignoreTheAndA;
         private bool _isBusy;
 
-        public Settings1ViewModel()
+        public GeneralSettingsViewModel()
         {
             DisplayName = "general";
         }
 
-        public Settings1ViewModel(
+        public GeneralSettingsViewModel(
             IProgressService progressService, 
             IAuthService authService)
         {

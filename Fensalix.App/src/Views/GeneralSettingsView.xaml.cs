@@ -5,12 +5,12 @@ using Microsoft.Phone.Shell;
 
 namespace Fensalix.App.Views
 {
-    public partial class Settings1View : UserControl
+    public partial class GeneralSettingsView : UserControl
     {
         /// <summary>
         /// Loads the controls declared in the matching XAML.
         /// </summary>
-        public Settings1View()
+        public GeneralSettingsView()
         {
             InitializeComponent();
         }
