@@ -397,12 +397,12 @@ namespace Fensalix.App
 
         protected override IEnumerable<object> GetAllInstances(Type service)
         {
-            return ((SimpleContainer)PhoneContainer).GetAllInstances(service);
+            return PhoneContainer.GetAllInstances(service);
         }
 
         protected override void BuildUp(object instance)
         {
-            ((SimpleContainer)PhoneContainer).BuildUp(instance);
+            PhoneContainer.BuildUp(instance);
         }
 
         private static void AddCustomConventions()

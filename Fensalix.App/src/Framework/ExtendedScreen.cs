@@ -248,9 +248,7 @@ namespace Fensalix.App.Framework
 
             // Artist and album art share one path scheme keyed only by id, so an artist and an
             // album with the same number map to the same Uri.
-            var artworkUri = Helper.GetArtUri(Constants.IsoStore + Constants.ShellContentBasePath, id);
-
-            return artworkUri;
+            return Helper.GetArtUri(Constants.IsoStore + Constants.ShellContentBasePath, id);
         }
 
         /// <summary>

@@ -49,14 +49,12 @@ namespace Fensalix.App.Services
                 return true;
             }
 
-            var body = new Dictionary<string, object>
+            var settings = new Dictionary<string, object>
             {
                 { "Placement", PlacementMode.Bottom },
                 { "WindowSizeMode", WindowSizeMode.Fit },
             };
-            var dialogResult = await RadWindowManager.ShowDialog<LoginViewModel>(x => { }, body);
-
-            var loginViewModel = dialogResult;
+            var loginViewModel = await RadWindowManager.ShowDialog<LoginViewModel>(x => { }, settings);
             // A null result is how the dialog reports cancel.
             if (loginViewModel.ClientLoginResult == null)
             {
@@ -86,11 +84,11 @@ namespace Fensalix.App.Services
         /// </summary>
         public void SaveAuthInfo()
         {
-            var set = Core.Helper.GetAppSettings();
-            set.RequestTime = RequestTime;
-            set.AuthToken = AuthToken;
-            set.Sid = Sid;
-            Core.Helper.SaveAppSettings(set);
+            var appSettings = Core.Helper.GetAppSettings();
+            appSettings.RequestTime = RequestTime;
+            appSettings.AuthToken = AuthToken;
+            appSettings.Sid = Sid;
+            Core.Helper.SaveAppSettings(appSettings);
         }
 
         /// <summary>
@@ -100,10 +98,10 @@ namespace Fensalix.App.Services
         {
             try
             {
-                var set = Core.Helper.GetAppSettings();
-                RequestTime = set.RequestTime;
-                AuthToken = set.AuthToken;
-                Sid = set.Sid;
+                var appSettings = Core.Helper.GetAppSettings();
+                RequestTime = appSettings.RequestTime;
+                AuthToken = appSettings.AuthToken;
+                Sid = appSettings.Sid;
             }
             catch
             {

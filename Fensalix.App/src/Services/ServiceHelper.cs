@@ -43,9 +43,9 @@ namespace Fensalix.App.Services
 
             // The size suffix is appended only once, so a URL that already carries it is returned
             // unchanged rather than doubled.
-            if (!albumArtUrl.Contains("=s130-c"))
+            if (!albumArtUrl.Contains(Constants.AlbumArtSizeSuffix))
             {
-                albumArtUrl += "=s130-c";
+                albumArtUrl += Constants.AlbumArtSizeSuffix;
             }
 
             return albumArtUrl;
@@ -57,7 +57,7 @@ namespace Fensalix.App.Services
             // a track name is never empty.
             var name = string.IsNullOrEmpty(groupedTrack.Title) ? "Unknown" : groupedTrack.Title.Truncate(200);
 
-            var track = new Track
+            return new Track
             {
                 Id = trackId,
                 TrackName = name,
@@ -66,8 +66,6 @@ namespace Fensalix.App.Services
                 EstimatedSize = 0,
                 TrackSortWord = "trackSortWord"
             };
-
-            return track;
         }
 
         public static void UpdateTrack(WebTrack groupedTrack, Track track)
@@ -85,14 +83,12 @@ namespace Fensalix.App.Services
         public static Playlist CreatePlaylist(WebPlaylist dtoPlaylist, Guid playlistId)
         {
 
-            var playlist = new Playlist
+            return new Playlist
             {
                 Id = playlistId,
                 PlaylistName = string.IsNullOrEmpty(dtoPlaylist.Title) ? "Unknown" : dtoPlaylist.Title.Truncate(120),
                 IsDeleted = false
             };
-
-            return playlist;
         }
 
         public static void UpdatePlaylist(WebPlaylist dtoPlaylist, Playlist updatePlaylist)

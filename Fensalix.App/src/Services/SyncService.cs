@@ -42,27 +42,27 @@ namespace Fensalix.App.Services
         {
             TrackTotal = 0;
 
-            var ret = new SyncAllTracksResponse();
+            var response = new SyncAllTracksResponse();
             string cToken = "0";
 
             do
             {
                 ProgressService.Show(true, "fetching songs");
 
-                WebTrackFeed wthf = await GoogleService.GetTrackFeedAsync(authToken, sid, requestTime, cToken);
+                WebTrackFeed trackFeed = await GoogleService.GetTrackFeedAsync(authToken, sid, requestTime, cToken);
 
-                if (wthf.Playlist == null)
+                if (trackFeed.Playlist == null)
                 {
                     ProgressService.Hide();
-                    return ret;
+                    return response;
                 }
 
                 // Each page overwrites these, so the caller gets the values from the last page
                 // that had a playlist.
-                ret.RequestTime = wthf.RequestTime;
-                ret.AuthToken = wthf.UpdateClientAuth;
+                response.RequestTime = trackFeed.RequestTime;
+                response.AuthToken = trackFeed.UpdateClientAuth;
 
-                List<WebTrack> tracks = wthf.Playlist.ToList();
+                List<WebTrack> tracks = trackFeed.Playlist.ToList();
 
                 // Genres are stored before any tracks from this page are written, so a track can
                 // find its genre row.
@@ -76,15 +76,15 @@ namespace Fensalix.App.Services
                 if (deletedTracks.Count > 0)
                     ProcessDeleteTracks(deletedTracks);
 
-                List<WebTrack> tracksToProcess = wthf.Playlist.Where(t => !t.Deleted).ToList();
+                List<WebTrack> tracksToProcess = trackFeed.Playlist.Where(t => !t.Deleted).ToList();
                 if (tracksToProcess.Count > 0)
                     ProcessTracks(tracksToProcess, tracksToProcess.Count);
 
-                cToken = wthf.ContinuationToken;
+                cToken = trackFeed.ContinuationToken;
 
             } while (cToken != null);
 
-            return ret;
+            return response;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Fensalix.App.Services
 
             int i = 0;
 
-            foreach (IGrouping<string, WebTrack> artistGroup in tracks.GroupBy(ArtistNormPredicate).OrderBy(ArtistNormSelector))
+            foreach (IGrouping<string, WebTrack> artistGroup in tracks.GroupBy(ArtistNormKey).OrderBy(ArtistNormSelector))
             {
                 using (FensalixDatabaseContext context = DbFactory.Get(true))
                 {
@@ -185,7 +185,7 @@ namespace Fensalix.App.Services
                     List<Genre> genres = context.Genres.ToList();
                     Genre other = genres.First(g => g.GenreName == "Other");
 
-                    foreach (IGrouping<string, WebTrack> albumGroup in artistGroup.GroupBy(AlbumNormPredicate).OrderBy(AlbumNormSelector))
+                    foreach (IGrouping<string, WebTrack> albumGroup in artistGroup.GroupBy(AlbumNormKey).OrderBy(AlbumNormSelector))
                     {
                         string albumNorm = albumGroup.Key.Truncate(160);
                         WebTrack albumTrack = albumGroup.First();
@@ -283,17 +283,17 @@ namespace Fensalix.App.Services
         {
             ProgressService.Show(true, "refreshing playlists");
 
-            WebPlaylistFeed wpf = await GoogleService.GetPlaylistFeedAsync(authToken, sid);
+            WebPlaylistFeed playlistFeed = await GoogleService.GetPlaylistFeedAsync(authToken, sid);
 
-            if (wpf != null)
+            if (playlistFeed != null)
             {
                 PreProcessPlaylists();
                 PreProcessPlaylistTracks();
 
-                ProcessWebPlaylist(wpf.Playlists);
+                ProcessWebPlaylist(playlistFeed.Playlists);
                 // Regular and magic playlists share one table and one marking pass, so both must
                 // be applied before the sweep.
-                ProcessWebPlaylist(wpf.MagicPlaylists);
+                ProcessWebPlaylist(playlistFeed.MagicPlaylists);
 
                 ProgressService.Show(true, "cleaning up");
 
@@ -430,10 +430,10 @@ namespace Fensalix.App.Services
 
         static void PreProcessPlaylistTracks()
         {
-            int playlistCount = GetPlaylistTracksCount();
+            int playlistTrackCount = GetPlaylistTracksCount();
             const int take = 500;
 
-            for (int i = 0; i < playlistCount; i += take)
+            for (int i = 0; i < playlistTrackCount; i += take)
             {
                 using (FensalixDatabaseContext context = DbFactory.Get(true))
                 {
@@ -451,13 +451,13 @@ namespace Fensalix.App.Services
 
         static void PostProcessPlaylistTracks()
         {
-            int playlistCount = GetPlaylistTracksCount();
+            int playlistTrackCount = GetPlaylistTracksCount();
             const int take = 500;
 
             // Each pass deletes up to 500 flagged rows and re-queries from the start, so the
             // offset i only bounds the number of passes. With 1,200 entries there are 3 passes, so
             // at most 1,500 flagged rows are removed.
-            for (int i = 0; i < playlistCount; i += take)
+            for (int i = 0; i < playlistTrackCount; i += take)
             {
                 using (FensalixDatabaseContext context = DbFactory.Get(true))
                 {
@@ -549,11 +549,11 @@ namespace Fensalix.App.Services
         /// </summary>
         public async Task GetAlbumTileArtAsync(int albumId)
         {
-            string nsFileName = albumId + ".jpg";
+            string fileName = albumId + ".jpg";
 
-            string targetFileName = Path.Combine(Constants.ShellContentBasePath, nsFileName);
+            string targetFileName = Path.Combine(Constants.ShellContentBasePath, fileName);
 
-            string sourceFileName = Path.Combine(Constants.SharedMediaBasePath, nsFileName);
+            string sourceFileName = Path.Combine(Constants.SharedMediaBasePath, fileName);
 
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -696,7 +696,7 @@ namespace Fensalix.App.Services
             return track.Genre;
         }
 
-        static string ArtistNormPredicate(WebTrack t)
+        static string ArtistNormKey(WebTrack t)
         {
             return t.ArtistNorm;
         }
@@ -706,7 +706,7 @@ namespace Fensalix.App.Services
             return t.Key;
         }
 
-        static string AlbumNormPredicate(WebTrack t)
+        static string AlbumNormKey(WebTrack t)
         {
             return t.AlbumNorm;
         }

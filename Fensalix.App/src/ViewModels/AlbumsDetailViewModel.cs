@@ -61,8 +61,7 @@ namespace Fensalix.App.ViewModels
         {
             // Clearing the selection below raises this event again with none added.
             if (e.AddedItems.Count == 0) return;
-            var item = e.AddedItems[0] as AlbumDisplay;
-            var albumDisplay = item;
+            var albumDisplay = e.AddedItems[0] as AlbumDisplay;
 
             var listBox = sender as RadDataBoundListBox;
             // Clearing the selection lets the same album be tapped again after coming back to this

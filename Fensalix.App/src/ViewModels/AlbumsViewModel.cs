@@ -119,9 +119,7 @@ namespace Fensalix.App.ViewModels
 
             // The database query runs off the UI thread; Albums is assigned after the await, so
             // the binding update happens back on the UI thread.
-            var albums = await TaskEx.Run(() => GetAlbumDisplays());
-
-            Albums = albums;
+            Albums = await TaskEx.Run(() => GetAlbumDisplays());
         }
 
         private List<AlbumDisplay> GetAlbumDisplays()
@@ -131,17 +129,17 @@ namespace Fensalix.App.ViewModels
             BusyWatcher.GetTicket();
             var ctx = DbFactory.Get(objectTrackingEnabled: false);
 
-            var aq = from a in ctx.Albums
+            var albumsQuery = from a in ctx.Albums
                      orderby a.AlbumTitle
                      select new AlbumDisplay
                                 {
                                     Id = a.Id,
                                     AlbumTitle = a.AlbumTitle,
-                                    AlbumYear = (int?)a.AlbumYear,
+                                    AlbumYear = a.AlbumYear,
                                     AlbumArtist = a.Artist.ArtistName
                                 };
 
-            var albumDisplays = aq.ToList<AlbumDisplay>();
+            var albumDisplays = albumsQuery.ToList<AlbumDisplay>();
 
             ctx.Dispose();
 

@@ -9,7 +9,7 @@ namespace Fensalix.App.ViewModels
             // The tab index lasts only for the session, while the artist id is kept in app
             // settings across launches.
             this.ActiveItemIndex().InPhoneState();
-            Property(p => (object)p.SelectedArtistId).InAppSettings();
+            Property(p => p.SelectedArtistId).InAppSettings();
         }
     }
 }

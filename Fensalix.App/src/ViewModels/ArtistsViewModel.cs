@@ -85,8 +85,7 @@ namespace Fensalix.App.ViewModels
 		public override async void LoadData()
 		{
             base.LoadData();
-            var artists = await TaskEx.Run(new Func<List<ArtistDisplay>>(GetArtists));
-            Artists = artists;
+            Artists = await TaskEx.Run(new Func<List<ArtistDisplay>>(GetArtists));
 		}
 
 		private List<ArtistDisplay> GetArtists()

@@ -81,8 +81,7 @@ namespace Fensalix.App.ViewModels
 		public override async void LoadData()
 		{
 			base.LoadData();
-			var genres = await TaskEx.Run(new Func<List<GenreDisplay>>(GetGenres));
-			Genres = genres;
+			Genres = await TaskEx.Run(new Func<List<GenreDisplay>>(GetGenres));
 		}
 
 		private List<GenreDisplay> GetGenres()

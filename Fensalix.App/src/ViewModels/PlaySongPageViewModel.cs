@@ -358,7 +358,7 @@ namespace Fensalix.App.ViewModels
             // Cycles 0, 1, 2, then back to 0, matching the three cases in SetRepeatButton.
             if (++this.SharedData.RepeatFlag >= 3)
             {
-                this.SharedData.RepeatFlag = 0;
+                this.SharedData.RepeatFlag = RepeatType.NoRepeat;
             }
 
             this.SetRepeatButton();
@@ -539,10 +539,10 @@ namespace Fensalix.App.ViewModels
 			{
                 // The callback marshals to the UI thread because it updates bound properties; the
                 // fade-out is set before ArtistId changes and the fade-in after it.
-                await TaskEx.RunEx(() => this.SyncService.GetArtistArtAsync(artistId, completed => Execute.OnUIThread(() =>
+                await TaskEx.RunEx(() => this.SyncService.GetArtistArtAsync(artistId, fetchedArtistId => Execute.OnUIThread(() =>
                 {
                     this.Storyboard = "FadeOutAnimation";
-                    this.ArtistId = completed;
+                    this.ArtistId = fetchedArtistId;
                     this.Storyboard = "FadeInAnimation";
                 })));
             }
@@ -567,8 +567,8 @@ namespace Fensalix.App.ViewModels
             {
                 // The highlighted icon depends on the phone theme: the dark variant when the dark
                 // theme is visible, light otherwise.
-                var rsc = (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"];
-                this.ShuffleButton = rsc == Visibility.Visible ? new Uri("/Assets/Images/shuffle_dark.png", UriKind.Relative) : new Uri("/Assets/Images/shuffle_light.png", UriKind.Relative);
+                var darkThemeVisibility = (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"];
+                this.ShuffleButton = darkThemeVisibility == Visibility.Visible ? new Uri("/Assets/Images/shuffle_dark.png", UriKind.Relative) : new Uri("/Assets/Images/shuffle_light.png", UriKind.Relative);
             }
             else
             {
@@ -579,20 +579,20 @@ namespace Fensalix.App.ViewModels
         private void SetRepeatButton()
         {
             // Toggle repeat button - the resources appear not to support toggling between different images
-            var rsc = (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"];
+            var darkThemeVisibility = (Visibility)Application.Current.Resources["PhoneDarkThemeVisibility"];
 
             // Flag values: 0 is off (grey), 1 repeats all, 2 repeats one. Any other value leaves
             // the icon unchanged.
             switch (this.SharedData.RepeatFlag)
             {
-                case 0:
+                case RepeatType.NoRepeat:
                     this.RepeatButton = new Uri("/Assets/Images/repeat_grey.png", UriKind.Relative);
                     break;
                 case 1:
-                    this.RepeatButton = rsc == Visibility.Visible ? new Uri("/Assets/Images/repeat_dark.png", UriKind.Relative) : new Uri("/Assets/Images/repeat_light.png", UriKind.Relative);
+                    this.RepeatButton = darkThemeVisibility == Visibility.Visible ? new Uri("/Assets/Images/repeat_dark.png", UriKind.Relative) : new Uri("/Assets/Images/repeat_light.png", UriKind.Relative);
                     break;
-                case 2:
-                    this.RepeatButton = rsc == Visibility.Visible ? new Uri("/Assets/Images/repeat1_dark.png", UriKind.Relative) : new Uri("/Assets/Images/repeat1_light.png", UriKind.Relative);
+                case RepeatType.RepeatingOneSong:
+                    this.RepeatButton = darkThemeVisibility == Visibility.Visible ? new Uri("/Assets/Images/repeat1_dark.png", UriKind.Relative) : new Uri("/Assets/Images/repeat1_light.png", UriKind.Relative);
                     break;
             } 
         }

@@ -9,8 +9,7 @@ namespace Fensalix.App.ViewModels
     {
         public override void Configure()
         {
-            // The cast to object lets a value-type id be selected.
-            Property(p => (object)p.SelectedPlaylistId).InAppSettings();
+            Property(p => p.SelectedPlaylistId).InAppSettings();
         }
     }
 }

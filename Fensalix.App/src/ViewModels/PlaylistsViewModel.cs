@@ -52,7 +52,6 @@ namespace Fensalix.App.ViewModels
             {
                 return;
             }
-            var playlistDisplay2 = playlistDisplay;
 			// Clearing the selection lets the same playlist be tapped again later, since
 			// re-selecting an already selected item raises no SelectionChanged.
 			var listBox = sender as RadDataBoundListBox;
@@ -61,7 +60,7 @@ namespace Fensalix.App.ViewModels
 				listBox.SelectedItem = null;
 			}
 
-			NavigationService.UriFor<PlaylistDetailPageViewModel>().WithParam(p => p.SelectedPlaylistId, playlistDisplay2.Id).Navigate();
+			NavigationService.UriFor<PlaylistDetailPageViewModel>().WithParam(p => p.SelectedPlaylistId, playlistDisplay.Id).Navigate();
 		}
 
 		public async void Play(PlaylistDisplay playlistDisplay)
@@ -92,8 +91,7 @@ namespace Fensalix.App.ViewModels
 			base.LoadData();
 			// The query runs off the UI thread; the property is assigned after the await, so the
 			// bound list is replaced in one change notification.
-			var playlists = await TaskEx.Run(new Func<List<PlaylistDisplay>>(GetPlaylists));
-			Playlists = playlists;
+			Playlists = await TaskEx.Run(new Func<List<PlaylistDisplay>>(GetPlaylists));
 		}
 
 		private List<PlaylistDisplay> GetPlaylists()

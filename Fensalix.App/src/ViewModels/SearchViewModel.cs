@@ -181,11 +181,11 @@ namespace Fensalix.App.ViewModels {
             GroupPickerItems = new BindableCollection<GroupPickerItem>();
 
             GroupDescriptors = new BindableCollection<DataDescriptor>();
-            var groupDescriptor4 = new GenericGroupDescriptor<SearchDisplay, string>(a => a.Descriptor);
+            var groupDescriptor = new GenericGroupDescriptor<SearchDisplay, string>(a => a.Descriptor);
             // No sorting, so groups keep the order in which DoLoad appends them. That order
             // matches the picker items: artists, albums, songs, playlists, genres.
-            groupDescriptor4.SortMode = ListSortMode.None;
-            GroupDescriptors.Add(groupDescriptor4);
+            groupDescriptor.SortMode = ListSortMode.None;
+            GroupDescriptors.Add(groupDescriptor);
 
             // The queries run on a worker thread. The result is assigned after the await, so
             // bindings see a finished list in one change notification.

@@ -10,7 +10,7 @@ namespace Fensalix.App.Framework.Converters
     using Caliburn.Micro;
 
     /// <summary>
-    /// Maps an artist index to its cached picture in isolated storage, or returns null so no image
+    /// Maps an artist id to its cached picture in isolated storage, or returns null so no image
     /// is shown.
     /// </summary>
     public class ArtistArtImageConverter : IValueConverter
@@ -30,8 +30,8 @@ namespace Fensalix.App.Framework.Converters
 
                 // A value that is not an int throws and ends as null. For example, 7 maps to
                 // "/ArtistArt/7.jpg".
-                var index = (int)value;
-                var fileName = Path.ChangeExtension(index.ToString(), JpgExtension);
+                var artistId = (int)value;
+                var fileName = Path.ChangeExtension(artistId.ToString(), JpgExtension);
                 var filePath = Path.Combine(BasePath, fileName);
 
                 using (var isolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication())
