@@ -258,12 +258,12 @@ namespace Fensalix.Agent
             string sid,
             TrackDto trackDto)
         {
-            // The example uses album id 42 and gives "/Shared/Media/42.jpg".
+            // For example, album id 42 gives "/Shared/Media/42.jpg".
             var albumArtUri = GetAlbumArtUri(MediaBasePath, trackDto.AlbumId);
             // The stream URL is requested fresh for every track, using the shared Sjsaid.
             var trackUrl =
                 await GoogleService.GetTrackUrlAsync(authToken, sid, trackDto.Id, Sjsaid);
-            var track = new AudioTrack(
+            return new AudioTrack(
                 new Uri(trackUrl.Url),
                 trackDto.TrackName,
                 trackDto.ArtistName,
@@ -271,8 +271,6 @@ namespace Fensalix.Agent
                 albumArtUri,
                 "",
                 EnabledPlayerControls.All);
-
-            return track;
         }
 
         private static Uri GetAlbumArtUri(string basePath, int albumId)
@@ -281,9 +279,7 @@ namespace Fensalix.Agent
             var albumArtFileName = Path.ChangeExtension(albumIdString, "jpg");
             var albumArtFilePath = Path.Combine(basePath, albumArtFileName);
             
-            var uri = new Uri(albumArtFilePath, UriKind.RelativeOrAbsolute);
-            
-            return uri;
+            return new Uri(albumArtFilePath, UriKind.RelativeOrAbsolute);
         }
 
         protected override void OnError(
@@ -321,8 +317,7 @@ namespace Fensalix.Agent
             // Logging failures are swallowed so the handler itself never throws.
             try
             {
-                var exception = e.ExceptionObject;
-                BackgroundErrorNotifier.AddError(exception);
+                BackgroundErrorNotifier.AddError(e.ExceptionObject);
             }
             catch (Exception)
             {}
