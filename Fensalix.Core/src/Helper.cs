@@ -19,13 +19,12 @@ namespace Fensalix.Core
         {
             // The mutex name must match the one SaveAppSettings passes to Write, or a read can run
             // while the file is being rewritten.
-            var settings = Read<AppSettings>("AppSettings.xml", "APPSETTINGSXML");
-            return settings;
+            return Read<AppSettings>(Constants.AppSettingsFilename, Constants.AppSettingsMutexName);
         }
 
         public static void SaveAppSettings(AppSettings appSettings)
         {
-            Write(appSettings, "AppSettings.xml", "APPSETTINGSXML");
+            Write(appSettings, Constants.AppSettingsFilename, Constants.AppSettingsMutexName);
         }
 
         /// <summary>
@@ -39,9 +38,9 @@ namespace Fensalix.Core
 
         public static BackgroundData DeserializeBackgroundData(string backgroundData)
         {
-            var background = backgroundData.Split('~');
+            var parts = backgroundData.Split('~');
             // Throws if the separator is missing or the first part is not a Guid.
-            return new BackgroundData {Id = new Guid(background[0]), State = background[1]};
+            return new BackgroundData {Id = new Guid(parts[0]), State = parts[1]};
         }
 
         /// <summary>
@@ -117,9 +116,7 @@ namespace Fensalix.Core
 
             // path: <basePath>\<artId>.jpg
             string artUriStr = Path.Combine(basePath, artFileName);
-            Uri artUri = new Uri(artUriStr, UriKind.RelativeOrAbsolute);
-
-            return artUri;
+            return new Uri(artUriStr, UriKind.RelativeOrAbsolute);
         }
 
         /// <summary>
@@ -226,9 +223,9 @@ namespace Fensalix.Core
         /// Returns bare names, not full paths, so callers must combine them with the directory
         /// path.
         /// </summary>
-        public static IEnumerable<string> GetSubdirectories(string profilesDirPath)
+        public static IEnumerable<string> GetSubdirectories(string directoryPath)
         {
-            var sanitizedPath = SanitizePath(profilesDirPath);
+            var sanitizedPath = SanitizePath(directoryPath);
 
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -265,8 +262,7 @@ namespace Fensalix.Core
         private static string SanitizePath(string fileLocation)
         {
             var split = fileLocation.Split(new[] { "/", "\\" }, StringSplitOptions.RemoveEmptyEntries);
-            var sanitized = split.Aggregate(string.Empty, Path.Combine);
-            return sanitized;
+            return split.Aggregate(string.Empty, Path.Combine);
         }
     }
 }

@@ -13,12 +13,10 @@ namespace Fensalix.Core.Model
         /// </summary>
         public static FensalixDatabaseContext Get(bool objectTrackingEnabled = true)
         {
-            var context = new FensalixDatabaseContext(FensalixDatabaseContext.ConnectionString)
+            return new FensalixDatabaseContext(FensalixDatabaseContext.ConnectionString)
             {
                 ObjectTrackingEnabled = objectTrackingEnabled
             };
-
-            return context;
         }
     }
 }

@@ -13,12 +13,12 @@ namespace Fensalix.Core.Model
     /// </summary>
     public class FensalixDatabaseContext : DataContext
     {
-        public static string ConnectionString = "Data Source=isostore:/FensalixDatabase.sdf";
+        public static string ConnectionString = Constants.ConnectionString;
         /// <summary>
         /// appdata: is the install folder, so this connection string must keep File Mode=Read Only.
         /// </summary>
         public static string ConnectionStringReadOnly = "Data Source=appdata:/FensalixDatabase.sdf;File Mode=Read Only;";
-        public static string FileName = "FensalixDatabase.sdf";
+        public static string FileName = Constants.DatabaseName;
 
         /// <summary>
         /// The Find methods use Single, so each throws when no row or more than one row matches.
@@ -69,13 +69,13 @@ namespace Fensalix.Core.Model
                 .OrderBy(t => t.TrackName)
                 .AsEnumerable();
 
-            var foundIndex = songsOrdered
-                .Select((obj, index) => new { Id = obj.Id, Index = index })
+            var found = songsOrdered
+                .Select((track, index) => new { Id = track.Id, Index = index })
                 .SingleOrDefault(t => t.Id == trackId);
 
-            if (foundIndex == null) return -1;
+            if (found == null) return -1;
 
-            return foundIndex.Index;
+            return found.Index;
         }
 
         /// <summary>
@@ -101,10 +101,10 @@ namespace Fensalix.Core.Model
                 var resources = GetType().Assembly.GetManifestResourceNames();
                 // Matched by suffix because manifest resource names carry a namespace and folder
                 // prefix.
-                var filename = resources.Where(n => n.EndsWith(FileName)).FirstOrDefault();
-                if (filename != null)
+                var resourceName = resources.Where(n => n.EndsWith(FileName)).FirstOrDefault();
+                if (resourceName != null)
                 {                    
-                    using (var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(filename))
+                    using (var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     {
                         if (stream != null)
                         {
@@ -117,15 +117,15 @@ namespace Fensalix.Core.Model
                                 // Copies in 32-byte chunks until stream.Length bytes are read.
                                 // Only n bytes are written, so the last partial chunk is not
                                 // padded.
-                                byte[] streamByte = new byte[32];
+                                byte[] buffer = new byte[32];
                                 int iBytesRead = 0;
-                                using (System.IO.BinaryReader master = new System.IO.BinaryReader(stream))
+                                using (System.IO.BinaryReader reader = new System.IO.BinaryReader(stream))
                                 {
                                     while (iBytesRead < iBytesSize)
                                     {
-                                        var n = master.Read(streamByte, 0, streamByte.Length);
+                                        var n = reader.Read(buffer, 0, buffer.Length);
                                         iBytesRead = iBytesRead + n;
-                                        writer.Write(streamByte, 0, n);
+                                        writer.Write(buffer, 0, n);
 
                                     }
                                 }

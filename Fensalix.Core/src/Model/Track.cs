@@ -249,18 +249,18 @@ namespace Fensalix.Core.Model
 			}
 			set
 			{
-				Album entity = this._Album.Entity;
+				Album previousValue = this._Album.Entity;
 				// This also runs when the same value is assigned to a reference that was never
 				// loaded, so a first assignment (even of null) marks it as assigned.
-				if (entity != value || !this._Album.HasLoadedOrAssignedValue)
+				if (previousValue != value || !this._Album.HasLoadedOrAssignedValue)
 				{
 					this.SendPropertyChanging();
 					// Unlink from the old album's Tracks before linking to the new one, so both
 					// sides of the association stay in step.
-					if (entity != null)
+					if (previousValue != null)
 					{
 						this._Album.Entity = null;
-						entity.Tracks.Remove(this);
+						previousValue.Tracks.Remove(this);
 					}
 					this._Album.Entity = value;
 					if (value != null)
@@ -291,14 +291,14 @@ namespace Fensalix.Core.Model
 			{
 				// Same steps as the Album setter: detach from the old genre, attach to the new
 				// one, then copy its Id into the key field.
-				Genre entity = this._Genre.Entity;
-				if (entity != value || !this._Genre.HasLoadedOrAssignedValue)
+				Genre previousValue = this._Genre.Entity;
+				if (previousValue != value || !this._Genre.HasLoadedOrAssignedValue)
 				{
 					this.SendPropertyChanging();
-					if (entity != null)
+					if (previousValue != null)
 					{
 						this._Genre.Entity = null;
-						entity.Tracks.Remove(this);
+						previousValue.Tracks.Remove(this);
 					}
 					this._Genre.Entity = value;
 					if (value != null)

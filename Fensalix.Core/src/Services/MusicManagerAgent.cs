@@ -78,8 +78,8 @@ namespace Fensalix.Core.Services
 
         private static readonly Func<FensalixDatabaseContext, Guid?, IQueryable<Guid>> CreateShuffledPlaylistTracksQuery =
             System.Data.Linq.CompiledQuery.Compile<FensalixDatabaseContext, Guid?, IQueryable<Guid>>(
-                (ctx, playlistId) => from policy in ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId)
-                                     select policy.Track.Id);
+                (ctx, playlistId) => from playlistTrack in ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId)
+                                     select playlistTrack.Track.Id);
         public Func<FensalixDatabaseContext, Guid?, int, PlaylistTrack> GetPlaylistTrackByIndexQuery =
             (ctx, playlistId, index) => ctx.PlaylistTracks.Where(c => c.PlaylistId == playlistId).AsEnumerable().OrderBy(c => c.AbsolutePosition).Skip(index).Take(1).Single();
         public Func<FensalixDatabaseContext, Guid?, IEnumerable<Guid>> GetIndexForPlaylistTrackQuery =
@@ -245,14 +245,14 @@ namespace Fensalix.Core.Services
             using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 Stream resourceStream;
-                var isInDatabase = false;
+                var hasStoredArt = false;
 
                 // The art path is built from the album id, and a missing file means no art has
                 // been stored for that album.
                 var uri = Helper.GetArtUri(Constants.SharedMediaBasePath, trackDto.AlbumId);
                 if (iso.FileExists(uri.ToString()))
                 {
-                    isInDatabase = true;
+                    hasStoredArt = true;
                     resourceStream = iso.OpenFile(uri.ToString(), FileMode.Open, FileAccess.Read);
                 }
                 else
@@ -276,7 +276,7 @@ namespace Fensalix.Core.Services
 
                 MediaHistory.Instance.NowPlaying = mediaHistoryItem;
 
-                if (isInDatabase)
+                if (hasStoredArt)
                 {
                     // The Now Playing item has already been given this stream, so it is rewound
                     // before the same stream is passed to the recent item.
@@ -310,39 +310,39 @@ namespace Fensalix.Core.Services
             using (var iso = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // First() throws if the app has no active tile.
-                var vTile = ShellTile.ActiveTiles.First();
+                var tile = ShellTile.ActiveTiles.First();
 
-                var uri = Helper.GetArtUri(Constants.SharedMediaBasePath, trackDto.AlbumId);
-                if (!iso.FileExists(uri.ToString()))
+                var mediaArtUri = Helper.GetArtUri(Constants.SharedMediaBasePath, trackDto.AlbumId);
+                if (!iso.FileExists(mediaArtUri.ToString()))
                 {
                     ResetTile();
                     return;
                 }
                 // The tile image is read from the shell content folder, so the art is copied there
                 // once and reused afterwards.
-                var uri2 = Helper.GetArtUri(Constants.ShellContentBasePath, trackDto.AlbumId);
-                if (!iso.FileExists(uri2.ToString()))
+                var shellContentArtUri = Helper.GetArtUri(Constants.ShellContentBasePath, trackDto.AlbumId);
+                if (!iso.FileExists(shellContentArtUri.ToString()))
                 {
-                    iso.CopyFile(uri.ToString(), uri2.ToString());
+                    iso.CopyFile(mediaArtUri.ToString(), shellContentArtUri.ToString());
                 }
 
                 var data = new StandardTileData
                 {
                     BackBackgroundImage = Helper.GetArtUri(Constants.IsoStore + Constants.ShellContentBasePath, trackDto.AlbumId)
                 };
-                vTile.Update(data);
+                tile.Update(data);
             }
         }
 
         private static void ResetTile()
         {
-            var vTile = ShellTile.ActiveTiles.First();
+            var tile = ShellTile.ActiveTiles.First();
 
             var data = new StandardTileData
             {
                 BackBackgroundImage = new Uri("", UriKind.Relative)
             };
-            vTile.Update(data);
+            tile.Update(data);
         }
 
         /// <summary>
@@ -426,7 +426,7 @@ namespace Fensalix.Core.Services
                     {
                         ShuffledTracks = CreateShuffledPlaylistTracksQuery(_queryContext, appSettings.SelectedPlaylistId).Shuffle(new Random()).ToList();
                     }
-                    TrackDto test = GetTrackDto(appSettings,
+                    return GetTrackDto(appSettings,
                                            index =>
                                                {
                                                    var playlistTrack = GetPlaylistTrackByIndexQuery(_queryContext,
@@ -436,7 +436,6 @@ namespace Fensalix.Core.Services
                                                    return _queryContext.FindTrack(playlistTrack.TrackId);
                                                },
                                            GetIndexForPlaylistTrackQuery(_queryContext, appSettings.SelectedPlaylistId));
-                    return test;
                 case PlaylistType.Genre:
                 default:
                     if (ShuffledTracks == null || appSettings.ReShuffleTracks)
@@ -510,8 +509,8 @@ namespace Fensalix.Core.Services
                     var indexForTrack = GetIndexForTrack(appSettings.CurrentTrackId, trackIds);
                     appSettings.CurrentTrackNumber = CalculateResetCurrentTrackNumber(appSettings, indexForTrack);
                 }
-                var playlistTrack = getTrackByIndex(appSettings.CurrentTrackNumber);
-                var track = _queryContext.FindTrack(playlistTrack.Id);
+                var trackAtIndex = getTrackByIndex(appSettings.CurrentTrackNumber);
+                var track = _queryContext.FindTrack(trackAtIndex.Id);
                 trackDto = TrackDto.Track2TrackDto(track);
             }
             // The id is stored so a later change of mode can find the same track again.
@@ -526,12 +525,12 @@ namespace Fensalix.Core.Services
         /// </summary>
         private static int GetIndexForTrack(Guid trackId, IEnumerable<Guid> trackIds)
         {
-            var singleOrDefault = trackIds.Select((obj, index) => new { obj, index }).SingleOrDefault(t => t.obj == trackId);
-            if (singleOrDefault == null)
+            var match = trackIds.Select((id, index) => new { id, index }).SingleOrDefault(t => t.id == trackId);
+            if (match == null)
             {
                 return 1;
             }
-            return singleOrDefault.index;
+            return match.index;
         }
 
         private TrackDto GetSongTrack(AppSettings appSettings)
