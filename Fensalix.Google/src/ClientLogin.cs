@@ -210,18 +210,18 @@ namespace Fensalix.Google
                 }
 
                 // Response received parse to retrieve the SID and Auth tokens.
-                var responeParams = Utilities.ParseStreamInTokenCollection(httpResponse.GetResponseStream());
+                var responseTokens = Utilities.ParseStreamInTokenCollection(httpResponse.GetResponseStream());
                 // FindToken is expected to return null for a missing key; a null AuthToken counts
                 // as a failed login.
-                result.AuthToken = Utilities.FindToken(responeParams, "Auth");
-                result.Sid = Utilities.FindToken(responeParams, "SID");
+                result.AuthToken = Utilities.FindToken(responseTokens, "Auth");
+                result.Sid = Utilities.FindToken(responseTokens, "SID");
 
                 // Auth Token is the most essential for out purpose, check if we have got it.
                 if (result.AuthToken == null)
                 {
                     // Nope, pass the response through a collection of parsers. Parser will throw
                     // exceptions describing the error as best as they can.
-                    throw Utilities.GetAuthException(responeParams, httpResponse);
+                    throw Utilities.GetAuthException(responseTokens, httpResponse);
                 }
 
                 // The status is checked only after the token, so a non-200 reply still throws even

@@ -17,7 +17,7 @@ namespace Fensalix.Google
 {
 	public class GoogleService : IGoogleService
 	{
-		#region Propties (2)
+		#region Properties (2)
 
 		// ------------------------------------------------------------------
 
@@ -25,7 +25,7 @@ namespace Fensalix.Google
 
 		public string XtCookie { get; set; }
 
-		#endregion Propties
+		#endregion Properties
 
 		#region Constructors (1)
 
@@ -72,9 +72,7 @@ namespace Fensalix.Google
 
 			// The returned result is passed back as is; captcha challenges and failures are not
 			// handled here.
-			var result = await ClientLogin.GetAuthTokenAsync(credentials, "sj", "fensalix", authUri);
-
-			return result;
+			return await ClientLogin.GetAuthTokenAsync(credentials, "sj", "fensalix", authUri);
 		}
 		// ------------------------------------------------------------------
 		/// <summary>
@@ -167,9 +165,7 @@ namespace Fensalix.Google
 
 			var content = restResponse.Content;
 
-			var webGetStatus = JsonSerializer.DeserializeFromString<WebGetStatus>(content);
-
-			return webGetStatus;
+			return JsonSerializer.DeserializeFromString<WebGetStatus>(content);
 		}
 
 		// ------------------------------------------------------------------
@@ -269,9 +265,7 @@ namespace Fensalix.Google
 
 			var content = restResponse.Content;
 
-			var feed = JsonSerializer.DeserializeFromString<WebPlaylistFeed>(content);
-
-			return feed;
+			return JsonSerializer.DeserializeFromString<WebPlaylistFeed>(content);
 		}
 
 		// ------------------------------------------------------------------
@@ -290,9 +284,7 @@ namespace Fensalix.Google
 			Guid sjsaid)
 		{
 			// The Guid is sent in its default hyphenated text form.
-			var track = await GetTrackUrlAsync(authToken, sid, songId.ToString(), sjsaid);
-
-			return track;
+			return await GetTrackUrlAsync(authToken, sid, songId.ToString(), sjsaid);
 		}
 		// ------------------------------------------------------------------
 		/// <summary>
@@ -330,9 +322,7 @@ namespace Fensalix.Google
 			var restResponse = result as RestResponse;
 			// Returns null rather than throwing when no RestResponse comes back, unlike the feed
 			// methods.
-			var trackUrl = restResponse == null ? null : JsonSerializer.DeserializeFromString<TrackUrl>(restResponse.Content);
-
-			return trackUrl;
+			return restResponse == null ? null : JsonSerializer.DeserializeFromString<TrackUrl>(restResponse.Content);
 		}
 		// ------------------------------------------------------------------
 		public async Task<Stream> GetAlbumArtAsync(string albumArtUrl)
@@ -360,9 +350,7 @@ namespace Fensalix.Google
 
 			// Callers own the returned stream; closing it ends the response (disposing the response
 			// here would close the stream before it is read).
-			var result = response.GetResponseStream();
-
-			return result;
+			return response.GetResponseStream();
 		}
 		// ------------------------------------------------------------------
 		public async Task<T> ExecuteAsync<T>(
@@ -383,9 +371,7 @@ namespace Fensalix.Google
 			restRequest.AddHeader("Accept-Encoding", "gzip");
 			restRequest.AddHeader("Authorization", string.Concat("GoogleLogin auth=", authToken));
 
-			var result = await restClient.ExecuteTask<T>(restRequest);
-
-			return result;
+			return await restClient.ExecuteTask<T>(restRequest);
 		}
 		// ------------------------------------------------------------------
 		public async Task<object> ExecuteAsync(
@@ -409,9 +395,7 @@ namespace Fensalix.Google
 			restRequest.AddHeader("Accept-Encoding", "gzip");
 			restRequest.AddHeader("Authorization", string.Concat("GoogleLogin auth=", authToken));
 
-			var result = await restClient.ExecuteTask(restRequest);
-
-			return result;
+			return await restClient.ExecuteTask(restRequest);
 		}
 		// ------------------------------------------------------------------
 		/// <summary>

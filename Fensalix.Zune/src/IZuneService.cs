@@ -11,6 +11,6 @@ namespace Fensalix.Zune
         Task<string> GetArtistArtUrl(
             string artistName,
             int width);
-        Task<Stream> GetArtistArtAsync(string albumArtUrl);
+        Task<Stream> GetArtistArtAsync(string artistArtUrl);
     }
 }

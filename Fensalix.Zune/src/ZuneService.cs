@@ -25,10 +25,10 @@ namespace Fensalix.Zune
 
                 var restRequest = new RestRequest { Method = Method.GET, Resource = "artist" };
                 restRequest.AddParameter("q", artistName);
-                var content = await ExecuteAsync(baseUrl, restRequest);
+                var response = await ExecuteAsync(baseUrl, restRequest);
 
                 // A null or other response type means the request gave nothing usable.
-                var restResponse = content as RestResponse;
+                var restResponse = response as RestResponse;
 
                 if (restResponse == null)
                 {
@@ -78,9 +78,7 @@ namespace Fensalix.Zune
                     return string.Empty;
                 }
 
-                string albumArtUrl = string.Format(imageUrl, encodedId, width);
-
-                return albumArtUrl;
+                return string.Format(imageUrl, encodedId, width);
             }
             catch (Exception)
             {
@@ -88,13 +86,13 @@ namespace Fensalix.Zune
             }
         }
 
-        public async Task<Stream> GetArtistArtAsync(string albumArtUrl)
+        public async Task<Stream> GetArtistArtAsync(string artistArtUrl)
         {
             Uri uri;
 
             // A relative or malformed link gives null before any request is made.
             bool isParsed = Uri.
-                TryCreate(albumArtUrl, UriKind.Absolute, out uri);
+                TryCreate(artistArtUrl, UriKind.Absolute, out uri);
 
             if (!isParsed)
             {
@@ -115,9 +113,7 @@ namespace Fensalix.Zune
             }
 
             // Closing the stream ends the response; disposing it here would close the stream unread.
-            Stream stream = httpWebResponse.GetResponseStream();
-
-            return stream;
+            return httpWebResponse.GetResponseStream();
         }
 
         /// <summary>
@@ -129,9 +125,7 @@ namespace Fensalix.Zune
         {
             var client = new RestClient(baseUrl);
 
-            var response = await client.ExecuteTask(restRequest);
-
-            return response;
+            return await client.ExecuteTask(restRequest);
         }
 
         /// <summary>

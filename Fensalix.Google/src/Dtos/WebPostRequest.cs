@@ -10,12 +10,9 @@ namespace Fensalix.Google.Dtos
     }
 
     [DataContract]
-    public class WebPostRequest2
+    public class WebLastUpdatedPostRequest
     {
-        /// <summary>
-        /// Serialized under the JSON key lastUpdated, not id.
-        /// </summary>
         [DataMember(Name = "lastUpdated")]
-        public int Id { get; set; }
+        public int LastUpdated { get; set; }
     }
 }
