@@ -52,14 +52,12 @@ namespace Fensalix.App.Framework
         public static List<PlaylistDisplay> PlaylistDisplayDesignData()
         {
             // Two entries share a count of 77 so the layout shows repeated values.
-            var list = new List<PlaylistDisplay>
+            return new List<PlaylistDisplay>
                            {
                                new PlaylistDisplay {PlaylistName = "Fav Songs", TrackCount = 100},
                                new PlaylistDisplay {PlaylistName = "My Toons", TrackCount = 77},
                                new PlaylistDisplay {PlaylistName = "Drinking Tunes", TrackCount = 77}
                            };
-
-            return list;
         }
 
         public static IEnumerable<TrackDisplay> PlaylistTrackDesignData()
